@@ -2,14 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using VoxelGame.BaseGame.Blocks;
-using VoxelGame.BaseGame.Blocks.Generation;
 using VoxelGame.BaseGame.Entities;
 using VoxelGame.Engine;
 using VoxelGame.Engine.Blocks;
-using VoxelGame.Engine.Blocks.Components;
 using VoxelGame.Engine.Chunks;
 using VoxelGame.Engine.Chunks.Generation;
-using VoxelGame.Engine.Collision;
 using VoxelGame.Engine.Entities;
 using VoxelGame.Engine.Items;
 using VoxelGame.Engine.Rendering;
@@ -302,19 +299,19 @@ public class BaseContent : IContentProvider
             OpenGLGen.LoadTexture("OakBeamIcon", "./BaseGame/Items/Textures/OakBeam.png",
                 TextureFiltering.Linear, false),
             GLTFLoader.GetOrLoadModel("./BaseGame/Blocks/Models/OakBeam.glb"))
-            .SetRenderProperties(offset: Vector3.Zero, rotationOffset: new Vector3(-0.5f, 0, -0.5f))
+            .SetRenderProperties(handOffset: Vector3.Zero, worldOffset: new Vector3(-0.5f, 0, -0.5f))
             .SetBurnProperties(2400),
         new Item(CrudeFurnaceBlockItem, "Crude Furnace", "It'll melt anything that melts before it...\nIt'll be fine, right?", 10,
             CrudeFurnaceBlock,
             OpenGLGen.LoadTexture("CrudeFurnaceIcon", "./BaseGame/Items/Textures/CrudeFurnace.png",
                 TextureFiltering.Linear, false),
             GLTFLoader.GetOrLoadModel("./BaseGame/Blocks/Models/CrudeFurnace.glb"))
-            .SetRenderProperties(offset: new Vector3(-0.5f, -0.5f, -0.5f), rotationOffset: new Vector3(-0.5f, 0, -0.5f)),
+            .SetRenderProperties(handOffset: new Vector3(-0.5f, -0.5f, -0.5f), worldOffset: new Vector3(-0.5f, 0, -0.5f)),
         new Item(ChestBlockItem, "Chest", "'99% chance it won't eat what I give it'\nRoll a dexterity check.", 100, ChestBlock,
             OpenGLGen.LoadTexture("ChestIcon", "./BaseGame/Items/Textures/Chest.png",
                 TextureFiltering.Linear, false),
             GLTFLoader.GetOrLoadModel("./BaseGame/Blocks/Models/Chest.glb"))
-            .SetRenderProperties(offset: Vector3.Zero, rotationOffset: new Vector3(-0.5f, 0, -0.5f)),
+            .SetRenderProperties(handOffset: Vector3.Zero, worldOffset: new Vector3(-0.5f, 0, -0.5f)),
         new Item(GrinderBlockItem, "Grinder", "I don't recommend putting your fingers near it...", 10,
             GrinderBlock,
             OpenGLGen.LoadTexture("GrinderIcon", "./BaseGame/Items/Textures/Grinder.png",

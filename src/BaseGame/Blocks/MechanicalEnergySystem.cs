@@ -2,7 +2,6 @@ using VoxelGame.Engine.Blocks;
 using VoxelGame.Engine;
 using System.Diagnostics.CodeAnalysis;
 using OpenTK.Mathematics;
-using VoxelGame.Engine.Blocks.BlockEntities;
 using VoxelGame.Engine.Chunks;
 
 namespace VoxelGame.BaseGame.Blocks;

@@ -8,10 +8,9 @@ using VoxelGame.Engine.Blocks;
 using VoxelGame.Engine.Chunks;
 using VoxelGame.Engine.Entities;
 using VoxelGame.Engine.Items;
-using VoxelGame.Engine.PhysicsEngine;
+using VoxelGame.Engine.Physics;
 using VoxelGame.Engine.Rendering;
 using VoxelGame.Engine.UI;
-using VoxelGame.Engine.Utils;
 using static VoxelGame.Engine.Entities.EntityInventory;
 
 namespace VoxelGame.BaseGame.Entities

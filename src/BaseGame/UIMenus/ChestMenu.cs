@@ -1,6 +1,5 @@
 using OpenTK.Mathematics;
 using VoxelGame.BaseGame.Entities;
-using VoxelGame.BaseGame.Items;
 using VoxelGame.BaseGame.Blocks.Misc;
 using VoxelGame.Engine.UI;
 

@@ -1,5 +1,4 @@
 using VoxelGame.BaseGame.Entities;
-using VoxelGame.BaseGame.Items.Base;
 using VoxelGame.Engine;
 using VoxelGame.Engine.Entities;
 using VoxelGame.Engine.Items;

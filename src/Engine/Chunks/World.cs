@@ -4,6 +4,7 @@ using VoxelGame.Engine.Blocks;
 using VoxelGame.Engine.Chunks.Generation;
 using VoxelGame.Engine.Entities;
 using VoxelGame.Engine.Items;
+using VoxelGame.Engine.Physics;
 using VoxelGame.Engine.Rendering;
 using VoxelGame.Engine.Shaders;
 using VoxelGame.Engine.UI;
@@ -282,7 +283,7 @@ public class World
             EntityManager.SaveEntities(worldSave);
 
             // The file is named after SaveName, which is kept out of the serialized header.
-            using (FileStream fs = File.OpenWrite("./WorldSaves/" + worldSave.Information.SaveName + ".sav"))
+            using (FileStream fs = File.Create("./WorldSaves/" + worldSave.Information.SaveName + ".sav"))
             using (BinaryWriter writer = new(fs))
             {
                 WorldSave.SaveWorldSave(writer, worldSave);
@@ -326,7 +327,7 @@ public class World
         block = null;
 
         if (point.X < 0 || point.Y < 0 || point.Z < 0 ||
-            point.X >= Size.X * Chunk.SIZE || point.Y >= Size.Y * Chunk.SIZE || point.Z >= Size.Z * Chunk.SIZE)
+            point.X >= Size.X * Chunk.CHUNK_SIZE || point.Y >= Size.Y * Chunk.CHUNK_SIZE || point.Z >= Size.Z * Chunk.CHUNK_SIZE)
             return false;
 
         // Shifting by 5 divides by 32, the chunk edge length, giving the chunk that holds the
@@ -346,7 +347,7 @@ public class World
     public void UpdateBlock(Vector3i point, Block block, byte requestedRotation = 0)
     {
         if (point.X < 0 || point.Y < 0 || point.Z < 0 ||
-            point.X >= Size.X * Chunk.SIZE || point.Y >= Size.Y * Chunk.SIZE || point.Z >= Size.Z * Chunk.SIZE)
+            point.X >= Size.X * Chunk.CHUNK_SIZE || point.Y >= Size.Y * Chunk.CHUNK_SIZE || point.Z >= Size.Z * Chunk.CHUNK_SIZE)
             return;
 
         Vector3i chunkPos = new Vector3i(point.X >> 5, point.Y >> 5, point.Z >> 5);
@@ -371,7 +372,7 @@ public class World
         // The requested rotation is reduced to what the block allows, e.g. Cardinal keeps
         // requestedRotation % 4, so 7 becomes 3, and Directional rounds down to a multiple of 4,
         // so 7 becomes 4.
-        if (block.Rotatability != RotationAvailability.NoRotation)
+        if (block.Rotatability != RotationAvailability.None)
         {
             if (block.Rotatability == RotationAvailability.Cardinal)
                 rotation = (byte)(requestedRotation % 4);
@@ -402,19 +403,19 @@ public class World
 
         // A block on a chunk face also changes the neighbour's visible faces, so that neighbour is
         // remeshed too; the bounds tests keep the neighbour inside the world.
-        if (point.X % Chunk.SIZE == 0 && point.X >= Chunk.SIZE)
+        if (point.X % Chunk.CHUNK_SIZE == 0 && point.X >= Chunk.CHUNK_SIZE)
             GetChunk(chunkPos - Vector3i.UnitX).IsDirty = true;
-        else if (point.X % Chunk.SIZE == Chunk.SIZE - 1 && point.X < Size.X * Chunk.SIZE - Chunk.SIZE)
+        else if (point.X % Chunk.CHUNK_SIZE == Chunk.CHUNK_SIZE - 1 && point.X < Size.X * Chunk.CHUNK_SIZE - Chunk.CHUNK_SIZE)
             GetChunk(chunkPos + Vector3i.UnitX).IsDirty = true;
 
-        if (point.Y % Chunk.SIZE == 0 && point.Y >= Chunk.SIZE)
+        if (point.Y % Chunk.CHUNK_SIZE == 0 && point.Y >= Chunk.CHUNK_SIZE)
             GetChunk(chunkPos - Vector3i.UnitY).IsDirty = true;
-        else if (point.Y % Chunk.SIZE == Chunk.SIZE - 1 && point.Y < Size.Y * Chunk.SIZE - Chunk.SIZE)
+        else if (point.Y % Chunk.CHUNK_SIZE == Chunk.CHUNK_SIZE - 1 && point.Y < Size.Y * Chunk.CHUNK_SIZE - Chunk.CHUNK_SIZE)
             GetChunk(chunkPos + Vector3i.UnitY).IsDirty = true;
 
-        if (point.Z % Chunk.SIZE == 0 && point.Z >= Chunk.SIZE)
+        if (point.Z % Chunk.CHUNK_SIZE == 0 && point.Z >= Chunk.CHUNK_SIZE)
             GetChunk(chunkPos - Vector3i.UnitZ).IsDirty = true;
-        else if (point.Z % Chunk.SIZE == Chunk.SIZE - 1 && point.Z < Size.Z * Chunk.SIZE - Chunk.SIZE)
+        else if (point.Z % Chunk.CHUNK_SIZE == Chunk.CHUNK_SIZE - 1 && point.Z < Size.Z * Chunk.CHUNK_SIZE - Chunk.CHUNK_SIZE)
             GetChunk(chunkPos + Vector3i.UnitZ).IsDirty = true;
     }
 
@@ -425,7 +426,7 @@ public class World
     public void UpdateBlockIfClear(Vector3i point, Block block, byte requestedRotation = 0)
     {
         if (point.X < 0 || point.Y < 0 || point.Z < 0 ||
-            point.X >= Size.X * Chunk.SIZE || point.Y >= Size.Y * Chunk.SIZE || point.Z >= Size.Z * Chunk.SIZE)
+            point.X >= Size.X * Chunk.CHUNK_SIZE || point.Y >= Size.Y * Chunk.CHUNK_SIZE || point.Z >= Size.Z * Chunk.CHUNK_SIZE)
             return;
 
         Vector3i chunkPos = new Vector3i(point.X >> 5, point.Y >> 5, point.Z >> 5);
@@ -442,7 +443,7 @@ public class World
 
         byte rotation = 0;
 
-        if (block.Rotatability != RotationAvailability.NoRotation)
+        if (block.Rotatability != RotationAvailability.None)
         {
             if (block.Rotatability == RotationAvailability.Cardinal)
                 rotation = (byte)(requestedRotation % 4);
@@ -461,19 +462,19 @@ public class World
 
         chunk.IsDirty = true;
 
-        if (point.X % Chunk.SIZE == 0 && point.X >= Chunk.SIZE)
+        if (point.X % Chunk.CHUNK_SIZE == 0 && point.X >= Chunk.CHUNK_SIZE)
             GetChunk(chunkPos - Vector3i.UnitX).IsDirty = true;
-        else if (point.X % Chunk.SIZE == Chunk.SIZE - 1 && point.X < Size.X * Chunk.SIZE - Chunk.SIZE)
+        else if (point.X % Chunk.CHUNK_SIZE == Chunk.CHUNK_SIZE - 1 && point.X < Size.X * Chunk.CHUNK_SIZE - Chunk.CHUNK_SIZE)
             GetChunk(chunkPos + Vector3i.UnitX).IsDirty = true;
 
-        if (point.Y % Chunk.SIZE == 0 && point.Y >= Chunk.SIZE)
+        if (point.Y % Chunk.CHUNK_SIZE == 0 && point.Y >= Chunk.CHUNK_SIZE)
             GetChunk(chunkPos - Vector3i.UnitY).IsDirty = true;
-        else if (point.Y % Chunk.SIZE == Chunk.SIZE - 1 && point.Y < Size.Y * Chunk.SIZE - Chunk.SIZE)
+        else if (point.Y % Chunk.CHUNK_SIZE == Chunk.CHUNK_SIZE - 1 && point.Y < Size.Y * Chunk.CHUNK_SIZE - Chunk.CHUNK_SIZE)
             GetChunk(chunkPos + Vector3i.UnitY).IsDirty = true;
 
-        if (point.Z % Chunk.SIZE == 0 && point.Z >= Chunk.SIZE)
+        if (point.Z % Chunk.CHUNK_SIZE == 0 && point.Z >= Chunk.CHUNK_SIZE)
             GetChunk(chunkPos - Vector3i.UnitZ).IsDirty = true;
-        else if (point.Z % Chunk.SIZE == Chunk.SIZE - 1 && point.Z < Size.Z * Chunk.SIZE - Chunk.SIZE)
+        else if (point.Z % Chunk.CHUNK_SIZE == Chunk.CHUNK_SIZE - 1 && point.Z < Size.Z * Chunk.CHUNK_SIZE - Chunk.CHUNK_SIZE)
             GetChunk(chunkPos + Vector3i.UnitZ).IsDirty = true;
     }
 

@@ -72,7 +72,7 @@ public class EntityInventory
             // On the right half of the screen the panel is anchored by its right edge and opens to
             // the left so it stays on screen.
             bool rightSide = Input.MousePosition().X > UIManager.ScreenSize.X / 2;
-            UIManager.MenuPosition(Input.MousePosition() + new Vector2(rightSide ? -10 : 20, -10), rightSide ? CenterPoint.RightTop : CenterPoint.LeftTop);
+            UIManager.MenuPosition(Input.MousePosition() + new Vector2(rightSide ? -10 : 20, -10), rightSide ? CenterPoint.TopRight : CenterPoint.TopLeft);
             UIManager.MenuScale(100);
 
             UIManager.AddUIElement(new OutlinedTextElement(Vector2.Zero, 0f, Color4.White, Color4.Black, 0.01f, Font.DefaultFont, Item.Name, 0.2f, TextElement.TextAlignment.TopLeft));

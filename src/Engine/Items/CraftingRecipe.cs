@@ -1,6 +1,5 @@
 using OpenTK.Mathematics;
 using VoxelGame.Engine.Entities;
-using VoxelGame.Engine.Logging;
 using VoxelGame.Engine.UI;
 
 namespace VoxelGame.Engine.Items;
@@ -129,19 +128,19 @@ public readonly struct CraftingRecipe(CraftingItem output, CraftingItem[] requir
             inventory.AddToInventoryDropIfFull(recipeCopy.Output.Item, recipeCopy.Output.Count, itemDropPosition, forwardFlingVelocity);
         });
 
-        _ = UIManager.AddUIElement(new ImageElement(slotPosition, Vector2.One, 0, Color4.White, UISprites.Get(UISpriteID.SlotBackground)));
-        _ = UIManager.AddUIElement(ui);
+        UIManager.AddUIElement(new ImageElement(slotPosition, Vector2.One, 0, Color4.White, UISprites.Get(UISpriteID.SlotBackground)));
+        UIManager.AddUIElement(ui);
 
         if (craftableCount > 0)
         {
             // Counts above int.MaxValue / 10 come only from the no-requirement sentinel, so they
             // are shown as "∞".
-            _ = UIManager.AddUIElement(new OutlinedTextElement(slotPosition - (Vector2.One * 0.4f), 0, Color4.White, Color4.Black, 0.01f, Font.DefaultFont, craftableCount > int.MaxValue / 10 ? "∞" : craftableCount.ToString(), 0.2f, TextElement.TextAlignment.BottomLeft));
+            UIManager.AddUIElement(new OutlinedTextElement(slotPosition - (Vector2.One * 0.4f), 0, Color4.White, Color4.Black, 0.01f, Font.DefaultFont, craftableCount > int.MaxValue / 10 ? "∞" : craftableCount.ToString(), 0.2f, TextElement.TextAlignment.BottomLeft));
         }
 
         if (Output.Count > 1)
         {
-            _ = UIManager.AddUIElement(new OutlinedTextElement(slotPosition + new Vector2(0.4f, 0.4f), 0, Color4.White, Color4.Black, 0.01f, Font.DefaultFont, $"x{Output.Count}", 0.2f, TextElement.TextAlignment.TopRight));
+            UIManager.AddUIElement(new OutlinedTextElement(slotPosition + new Vector2(0.4f, 0.4f), 0, Color4.White, Color4.Black, 0.01f, Font.DefaultFont, $"x{Output.Count}", 0.2f, TextElement.TextAlignment.TopRight));
         }
 
         return ui;

@@ -87,7 +87,7 @@ public class DroppedItem : Entity
         Collider = new OpenTK.Mathematics.Box3(new Vector3(-0.25f, 0.0f, -0.25f), new Vector3(0.25f, 0.5f, 0.25f));
 
         _ = _droppedItems.Add(this);
-        _ = EntityManager.RegisterEntity(this);
+        EntityManager.RegisterEntity(this);
         Start();
     }
 

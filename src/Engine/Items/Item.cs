@@ -47,6 +47,20 @@ public class Item
     /// </summary>
     public Texture? SlotRenderTexture { get; }
 
+    public Item(Identifier identifier, string name, string description, int maxStackSize, Identifier? representingBlock, Texture slotRenderTexture, MeshModel? worldModel)
+    {
+        Identifier = identifier;
+        Name = name;
+        Description = description;
+        MaxStackSize = maxStackSize;
+        Type = representingBlock.HasValue ? ItemType.BlockItem : ItemType.Item;
+        RepresentingBlockIdentifier = representingBlock;
+        SlotRenderTexture = slotRenderTexture;
+        WorldModel = worldModel;
+        // A one-unit block model is drawn a quarter block wide in hand and on the ground.
+        RenderScale = 0.25f;
+    }
+
     /// <summary>
     /// Builds a world model from the slot texture only when one exists and no model was set, so a
     /// model assigned by a subclass is never overwritten.

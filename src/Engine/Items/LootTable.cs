@@ -17,7 +17,7 @@ public class LootTable
     /// <param name="quantity">Quantity of the id to generated</param>
     /// <param name="weight">Weight of </param>
     /// <returns></returns>
-    public LootTable AddEntry(Identifier item, byte quantity, float weight)
+    public LootTable AddEntry(Identifier item, byte quantity = 1, float weight = 1f)
     {
         // Every added entry also raises the running total weight used by the roll.
         _lootEntries.Add(new LootTableEntry

@@ -5,7 +5,6 @@ using VoxelGame.Engine.Shaders;
 using OpenTK.Graphics.OpenGL4;
 using OpenTK.Mathematics;
 using StbImageSharp;
-using VoxelGame.Engine.Utils;
 using System.Collections.Generic;
 
 namespace VoxelGame.Engine.Rendering;
@@ -34,6 +33,35 @@ public static class OpenGLGen
         int vao = GL.GenVertexArray();
         _vaos.Add(vao);
         return vao;
+    }
+
+    /// <summary>
+    /// Colour attachments 0-3 are positions, normals, albedo and occlusion-roughness-metallic, the
+    /// order the deferred fragment shaders write them in. Every texture samples with Nearest.
+    /// </summary>
+    public static GBufferInfo GenGBuffer(Vector2i size)
+    {
+        int fbo = GL.GenFramebuffer();
+        _frameBuffers.Add(fbo);
+        GL.BindFramebuffer(FramebufferTarget.Framebuffer, fbo);
+
+        int Attach(FramebufferAttachment attachment)
+        {
+            int texture = GenerateTexture();
+            GL.BindTexture(TextureTarget.Texture2D, texture);
+            GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureMinFilter, (int)TextureMinFilter.Nearest);
+            GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureMagFilter, (int)TextureMagFilter.Nearest);
+            GL.FramebufferTexture2D(FramebufferTarget.Framebuffer, attachment, TextureTarget.Texture2D, texture, 0);
+            return texture;
+        }
+
+        var info = new GBufferInfo(fbo, Attach(FramebufferAttachment.ColorAttachment0), Attach(FramebufferAttachment.ColorAttachment1),
+            Attach(FramebufferAttachment.ColorAttachment2), Attach(FramebufferAttachment.ColorAttachment3), Attach(FramebufferAttachment.DepthAttachment), size);
+        GL.DrawBuffers(4, new[] { DrawBuffersEnum.ColorAttachment0, DrawBuffersEnum.ColorAttachment1, DrawBuffersEnum.ColorAttachment2, DrawBuffersEnum.ColorAttachment3 });
+
+        // The storage, in the G-buffer's formats, is allocated where a resize reallocates it.
+        RecreateGBuffer(info, size);
+        return info;
     }
 
     public static void RecreateGBuffer(GBufferInfo info, Vector2i size)
@@ -93,7 +121,7 @@ public static class OpenGLGen
         GL.ReadBuffer(ReadBufferMode.None);
 
         // An incomplete framebuffer is only logged and the info is still returned.
-        if (GL.CheckFramebufferStatus(FramebufferTarget.Framebuffer) != FramebufferStatus.FramebufferComplete)
+        if (GL.CheckFramebufferStatus(FramebufferTarget.Framebuffer) != FramebufferErrorCode.FramebufferComplete)
         {
             Console.WriteLine("Framebuffer not complete! Error: " + GL.CheckFramebufferStatus(FramebufferTarget.Framebuffer).ToString());
         }

@@ -18,7 +18,7 @@ namespace VoxelGame.Engine.Shaders
         private int _nextTextureId = 0;
         private bool shaderHasBeenDisposed = false;
 
-        public Shader(string vertexShaderPath, string fragementShaderPath, bool usesForwardRendering)
+        public Shader(string vertexShaderPath, string fragementShaderPath, bool usesForwardRendering = false)
         {
             _shaderName = vertexShaderPath + " || " + fragementShaderPath;
             UsesForwardRendering = usesForwardRendering;

@@ -5,7 +5,7 @@ namespace VoxelGame.Engine.Shaders
     /// </summary>
     public struct VertexAttributes
     {
-        public VertexAttributes(VertexAttribute[] attributes)
+        public VertexAttributes(params VertexAttribute[] attributes)
         {
             Attributes = attributes;
         }

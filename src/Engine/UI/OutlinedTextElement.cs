@@ -1,5 +1,4 @@
 using OpenTK.Mathematics;
-using VoxelGame.Engine.UI.Elements;
 
 namespace VoxelGame.Engine.UI;
 

@@ -2,7 +2,6 @@ using VoxelGame.Engine.Rendering;
 using VoxelGame.Engine.Shaders;
 using OpenTK.Graphics.OpenGL4;
 using OpenTK.Mathematics;
-using VoxelGame.Engine.UI.Elements;
 
 namespace VoxelGame.Engine.UI;
 

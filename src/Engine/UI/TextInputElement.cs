@@ -1,5 +1,4 @@
 using VoxelGame.Engine.Rendering;
-using VoxelGame.Engine.Utilities;
 using OpenTK.Mathematics;
 using OpenTK.Windowing.GraphicsLibraryFramework;
 

@@ -97,7 +97,7 @@ public static class UIManager {
         _interactableSlots.Add((slot, element));
     }
 
-    public static (EntityInventory.Slot?, UIElement?) GetHoveredSlot() {
+    public static (EntityInventory.Slot? Slot, UIElement? UI) GetHoveredSlot() {
         // When ImGui owns the mouse, no game slot counts as hovered, so clicks on debug windows do
         // not reach inventories.
         if (ImGui.GetIO().WantCaptureMouse) return (null, null);
@@ -239,7 +239,7 @@ public static class UIManager {
         _buildingMenu.CenterPoint = centerPoint;
     }
 
-    public static void MenuScale(float scale) {
+    public static void MenuScale(float scale = 90f) {
         if (_buildingMenu == null) throw new Exception("Menu must be started first!");
         _buildingMenu.Scale = scale;
     }

@@ -5,7 +5,6 @@ using VoxelGame.Engine.Rendering;
 using VoxelGame.BaseGame.UIMenus;
 using VoxelGame.BaseGame.Entities;
 using VoxelGame.Engine.UI;
-using VoxelGame.Engine.Utils;
 using VoxelGame.Engine.Blocks;
 using VoxelGame.Engine.Rendering.Model;
 

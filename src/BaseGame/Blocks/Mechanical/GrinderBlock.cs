@@ -177,7 +177,7 @@ public class GrinderBlock : Block, IBlockConstruct, IBlockEntityProvider
             Matrix4.CreateTranslation(position + Vector3.One / 2),
             
             new("Construct Ghost", Renderer.StandardShader,
-            UISprites.Get(buildable ? UISpriteID.ConstructionGhost : UISpriteID.ConstructionGhostInvalid), 
+            UISprites.Get(buildable ? UISpriteID.ConstructValid : UISpriteID.ConstructInvalid), 
                 UISprites.Get(UISpriteID.Blank)));
     }
 

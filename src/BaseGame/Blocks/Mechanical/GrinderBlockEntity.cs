@@ -4,7 +4,6 @@ using VoxelGame.BaseGame.Entities;
 using VoxelGame.BaseGame.UIMenus;
 using VoxelGame.Engine;
 using VoxelGame.Engine.Blocks;
-using VoxelGame.Engine.Debugging;
 using VoxelGame.Engine.Entities;
 using VoxelGame.Engine.Items;
 using VoxelGame.Engine.Rendering;

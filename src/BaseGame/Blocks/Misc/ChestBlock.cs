@@ -3,7 +3,6 @@ using VoxelGame.Engine;
 using VoxelGame.Engine.Blocks;
 using VoxelGame.Engine.Items;
 using VoxelGame.Engine.Rendering;
-using VoxelGame.Engine.Logging;
 using VoxelGame.Engine.Rendering.Model;
 using OpenTK.Mathematics;
 

@@ -69,7 +69,7 @@ namespace VoxelGame.BaseGame.Blocks.Misc {
             
             // The X rotation is always zero here, so only the yaw and the centring translation
             // have any effect.
-            GeneralModel?.QueueRenderables(Matrix4.CreateRotationX(MathHelper.DegreesToRadians(rotationX)) * Matrix4.CreateRotationY(MathHelper.DegreesToRadians(rotationY)) * Matrix4.CreateTranslation((Vector3) position + Vector3.One / 2), new Material("Construct Ghost", Renderer.StandardShader, UISprites.Get(buildable ? UISpriteID.ConstructGhostValid : UISpriteID.ConstructGhostInvalid), UISprites.Get(UISpriteID.Blank), null, 0f, 1f, 1f, 0f, false));
+            GeneralModel?.QueueRenderables(Matrix4.CreateRotationX(MathHelper.DegreesToRadians(rotationX)) * Matrix4.CreateRotationY(MathHelper.DegreesToRadians(rotationY)) * Matrix4.CreateTranslation((Vector3) position + Vector3.One / 2), new Material("Construct Ghost", Renderer.StandardShader, UISprites.Get(buildable ? UISpriteID.ConstructValid : UISpriteID.ConstructInvalid), UISprites.Get(UISpriteID.Blank), null, 0f, 1f, 1f, 0f, false));
         }
         
         public BlockEntity CreateBlockEntity(Vector3i position, byte rotation) {

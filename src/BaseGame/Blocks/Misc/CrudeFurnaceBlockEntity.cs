@@ -5,7 +5,6 @@ using VoxelGame.Engine;
 using VoxelGame.Engine.Blocks;
 using VoxelGame.Engine.Entities;
 using VoxelGame.Engine.Items;
-using VoxelGame.Engine.Logging;
 using VoxelGame.Engine.UI;
 
 namespace VoxelGame.BaseGame.Blocks.Misc {

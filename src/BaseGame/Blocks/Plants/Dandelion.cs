@@ -1,6 +1,4 @@
 using OpenTK.Mathematics;
-using VoxelGame.BaseGame.Blocks.Rendering;
-using VoxelGame.BaseGame.Items;
 using VoxelGame.Engine;
 using VoxelGame.Engine.Blocks;
 using VoxelGame.Engine.Items;

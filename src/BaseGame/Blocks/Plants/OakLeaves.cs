@@ -2,7 +2,6 @@ using System;
 using OpenTK.Mathematics;
 using VoxelGame.Engine.Blocks;
 using VoxelGame.Engine.Items;
-using VoxelGame.BaseGame.Blocks.Rendering;
 using VoxelGame.Engine;
 using VoxelGame.Engine.Rendering.Model;
 using VoxelGame.Engine.Rendering;

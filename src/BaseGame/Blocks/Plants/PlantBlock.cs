@@ -41,6 +41,12 @@ namespace VoxelGame.BaseGame.Blocks.Plants {
         /// </summary>
         protected float ChanceToGrowOnRandomTick { get; set; }
 
+        protected PlantBlock(Identifier[] growableOn, Identifier? nextGrowthStage = null, float chanceToGrowOnRandomTick = 0f) {
+            GrowableOnBlocks = growableOn;
+            NextGrowthStageBlock = nextGrowthStage;
+            ChanceToGrowOnRandomTick = chanceToGrowOnRandomTick;
+        }
+
         /// <inheritdoc />
         public override void OnNearbyUpdate(Vector3i position, Block trigger, Vector3i triggerOffset, string? triggeredEvent) {
             // When the block directly below reports it was destroyed, the plant breaks at once

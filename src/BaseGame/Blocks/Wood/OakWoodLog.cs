@@ -1,6 +1,4 @@
 using OpenTK.Mathematics;
-using VoxelGame.BaseGame.Blocks.Rendering;
-using VoxelGame.BaseGame.Items;
 using VoxelGame.Engine;
 using VoxelGame.Engine.Blocks;
 using VoxelGame.Engine.Items;
@@ -26,7 +24,7 @@ public class OakWoodLog : Block
         "./BaseGame/Blocks/Textures/Wood.png",
         "./BaseGame/Blocks/Textures/WoodTop.png",
         "./BaseGame/Blocks/Textures/WoodTop.png"
-    ]);
+    ], true);
 
     public override RotationAvailability Rotatability => RotationAvailability.Directional;
 

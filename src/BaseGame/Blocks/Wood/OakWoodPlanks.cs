@@ -1,6 +1,4 @@
 using OpenTK.Mathematics;
-using VoxelGame.BaseGame.Blocks.Rendering;
-using VoxelGame.BaseGame.Items;
 using VoxelGame.Engine;
 using VoxelGame.Engine.Blocks;
 using VoxelGame.Engine.Items;
@@ -21,7 +19,7 @@ public class OakWoodPlanks : Block
         "./BaseGame/Blocks/Textures/OakWoodPlank.png",
         "./BaseGame/Blocks/Textures/OakWoodPlank.png",
         "./BaseGame/Blocks/Textures/OakWoodPlank.png"
-    ]);
+    ], true);
 
     public override bool IsEffectiveTool(Vector3i position, ToolType toolType) => toolType == ToolType.Axe;
     /// <summary>

@@ -331,7 +331,7 @@ namespace VoxelGame.Engine.Chunks.Generation
                     // from the neighbour's cell, in the neighbouring chunk when across a border.
                     // When that chunk is absent, the `?.` leaves rotation at 0.
                     byte rotation = 0;
-                    if (dataSource.Rotatability != BlockRotatability.None)
+                    if (dataSource.Rotatability != RotationAvailability.None)
                     {
                         if (face % 2 == 0)
                         {

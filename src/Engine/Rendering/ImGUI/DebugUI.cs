@@ -35,6 +35,7 @@ public static class DebugUI
         
         // ImGui.Begin returns false when the window is collapsed, and the close button clears
         // _centralDebug through the ref.
+        bool panelBegun = _centralDebug;
         if (_centralDebug && ImGui.Begin("Debug Panel", ref _centralDebug))
         {
             if (ImGui.Button(_uiDebugEnabled ? "Disable UI Debug" : "Enable UI Debug"))
@@ -51,6 +52,8 @@ public static class DebugUI
                 _imGuiDemoDebug = !_imGuiDemoDebug;
             }
         }
+        // End is called whatever Begin returned, as ImGui requires for each Begin.
+        if (panelBegun) ImGui.End();
 
         // Sub-windows are drawn only while the panel is open, but keep their own enabled state
         // across toggles.

@@ -245,7 +245,7 @@ namespace VoxelGame.Engine.Rendering.Model
         private static Texture ReadTextureFromChannel(MaterialChannel channel)
         {
             // Any mag filter other than NEAREST, including an unset one, gives linear filtering.
-            TextureFiltering textureFiltering = channel.TextureSampler.MagFilter == TextureMagFilter.NEAREST ? TextureFiltering.Nearest : TextureFiltering.Linear;
+            TextureFiltering textureFiltering = channel.TextureSampler.MagFilter == TextureInterpolationFilter.NEAREST ? TextureFiltering.Point : TextureFiltering.Linear;
 
             // Embedded image bytes are decoded in memory to RGBA. Otherwise the texture is loaded
             // from the image's source path.

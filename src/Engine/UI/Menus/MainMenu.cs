@@ -1,5 +1,4 @@
 using VoxelGame.Engine.Rendering;
-using VoxelGame.Engine.UI.Elements;
 using OpenTK.Mathematics;
 using OpenTK.Windowing.GraphicsLibraryFramework;
 

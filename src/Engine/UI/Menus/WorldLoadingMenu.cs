@@ -1,5 +1,4 @@
 using VoxelGame.Engine.Chunks;
-using VoxelGame.Engine.UI.Elements;
 using OpenTK.Mathematics;
 using Newtonsoft.Json;
 

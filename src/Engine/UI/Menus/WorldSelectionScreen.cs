@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using VoxelGame.Engine.Chunks;
-using VoxelGame.Engine.Utils;
 
 namespace VoxelGame.Engine.UI.Menus
 {

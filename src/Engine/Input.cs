@@ -1,7 +1,7 @@
 using OpenTK.Windowing.GraphicsLibraryFramework;
 using OpenTK.Mathematics;
 
-namespace VoxelGame
+namespace VoxelGame.Engine
 {
     public static class Input
     {

@@ -1,10 +1,11 @@
 using OpenTK.Mathematics;
 using System;
 using System.Collections.Generic;
-using VoxelGame.Blocks;
-using VoxelGame.Chunks.Generation.Noise;
+using VoxelGame.BaseGame;
+using VoxelGame.Engine.Blocks;
+using VoxelGame.Engine.Chunks.Generation.Noise;
 
-namespace VoxelGame.Chunks.Generation
+namespace VoxelGame.Engine.Chunks.Generation
 {
     /// <summary>
     /// Fills every chunk with stone, dirt, grass, plants and air from layered noise, and collects
@@ -18,19 +19,19 @@ namespace VoxelGame.Chunks.Generation
         private Random _random;
 
         const float BLOCK_THRESHOLD = 0.8f;
-        const bool USE_RANDOM_SEED = true;
 
         /// <summary>
         /// Consists of a position vector 3 and the current amount of potential tree block columns.
         /// </summary>
         public List<(Vector3i, int)> PotentialTrees = new();
 
-        public TerrainGenerator(World world)
+        public TerrainGenerator(int seed)
         {
-            _world = world;
+            _world = World.Instance;
 
-            _simplexNoise = new();
-            _random = new();
+            // One seed gives one world: it feeds both the noise and the plant rolls.
+            _simplexNoise = new(seed);
+            _random = new(seed);
         }
 
         public void Generate()
@@ -49,7 +50,7 @@ namespace VoxelGame.Chunks.Generation
                     // Scans from the top down, so depth counts the consecutive solid cells above
                     // and including the current one. That count is the distance below the local
                     // surface.
-                    for (int j = _world.Size.Y * 31; j >= 0; j--)
+                    for (int j = _world.Size.Y * 32 - 1; j >= 0; j--)
                     {
                         double densitabe = GetValueOffset(i, j, k) * 0.25d;
 
@@ -74,19 +75,19 @@ namespace VoxelGame.Chunks.Generation
                 }
             }
 
-            BaseBlock airBlock = BlockManager.GetBlockByID(BlockIDs.Air);
-            BaseBlock grassBlock = BlockManager.GetBlockByID(BlockIDs.Grass);
-            BaseBlock dirtBlock = BlockManager.GetBlockByID(BlockIDs.Dirt);
-            BaseBlock stoneBlock = BlockManager.GetBlockByID(BlockIDs.Stone);
-            BaseBlock grassBlades = BlockManager.GetBlockByID(BlockIDs.GrassBlades);
-            BaseBlock dandelion = BlockManager.GetBlockByID(BlockIDs.Dandelion);
+            Block airBlock = BlockManager.GetDefaultBlock();
+            Block grassBlock = BlockManager.GetBlockByIdentifier(BaseContent.GrassBlock);
+            Block dirtBlock = BlockManager.GetBlockByIdentifier(BaseContent.DirtBlock);
+            Block stoneBlock = BlockManager.GetBlockByIdentifier(BaseContent.StoneBlock);
+            Block grassBlades = BlockManager.GetBlockByIdentifier(BaseContent.GrassBladesBlock);
+            Block dandelion = BlockManager.GetBlockByIdentifier(BaseContent.DandelionBlock);
 
             Chunk chunk = null;
             for (int i = 0; i < _world.Size.X * 32; i++)
             {
                 for (int k = 0; k < _world.Size.Z * 32; k++)
                 {
-                    BaseBlock replacement = stoneBlock;
+                    Block replacement = stoneBlock;
                     int treeHeight = -1; // -1 := no trees exist.
                     for (int j = 0; j < _world.Size.Y * 32; j++)
                     {
@@ -94,10 +95,12 @@ namespace VoxelGame.Chunks.Generation
                         Vector3i localPosition = new Vector3i(i % 32, j % 32, k % 32);
 
                         // The chunk is cached across the column so it is only looked up again when
-                        // crossing a chunk boundary.
+                        // crossing a chunk boundary. Data is written directly below, so the chunk is
+                        // marked for meshing here.
                         if (chunk == null || chunk.Position != chunkPosition)
                         {
                             chunk = _world.GetChunk(chunkPosition);
+                            chunk.IsDirty = true;
                         }
 
                         ushort depth = depthMapStorage[i +
@@ -107,7 +110,7 @@ namespace VoxelGame.Chunks.Generation
                         // blades and 4% dandelion.
                         if (depth == 0)
                         {
-                            if (replacement.ID == BlockIDs.Grass)
+                            if (replacement == grassBlock)
                             {
                                 double lot = _random.NextDouble();
                                 if (lot < 0.7)
@@ -119,7 +122,7 @@ namespace VoxelGame.Chunks.Generation
 
                                 // Only a plain air cell above grass starts counting a tree column.
                                 // Plants block the site.
-                                if (replacement.ID == BlockIDs.Air)
+                                if (replacement == airBlock)
                                     treeHeight = 0;
                             }
                             else
@@ -142,7 +145,7 @@ namespace VoxelGame.Chunks.Generation
 
                         // Counts clear cells up to 18. The column is closed when it hits a non-air
                         // cell or the cap, and only columns of 4 or more are kept.
-                        if (treeHeight >= 0 && treeHeight < 18 && replacement.ID == BlockIDs.Air)
+                        if (treeHeight >= 0 && treeHeight < 18 && replacement == airBlock)
                         {
                             // Another case of air block - Increment the tree height.
                             treeHeight++;

@@ -1,36 +1,30 @@
 using OpenTK.Mathematics;
 using System;
-using VoxelGame.Blocks;
+using VoxelGame.BaseGame;
+using VoxelGame.Engine.Blocks;
 
-namespace VoxelGame.Chunks.Generation
+namespace VoxelGame.Engine.Chunks.Generation
 {
     /// <summary>
-    /// Turns the candidate tree sites gathered by TerrainGenerator into oak trees: a trunk, random
-    /// side branches and leaf clusters.
+    /// Turns the candidate tree sites gathered by TerrainGenerator into oak trees, each grown by
+    /// TreeGenerator.
     /// </summary>
     public class StructureGenerator
     {
-        private World _world;
         private Random _random;
         private TerrainGenerator _terrainGenerator;
 
-        const bool USE_RANDOM_SEED = true;
-
-        private Vector3i[] _previousBranchDirections = new Vector3i[] { Vector3i.Zero, Vector3i.Zero, Vector3i.Zero, Vector3i.Zero };
-        private int _previousDirectionIndex = 0;
-
-        public StructureGenerator(World world, TerrainGenerator terrain)
+        public StructureGenerator(TerrainGenerator terrain, int seed)
         {
-            _world = world;
-            _random = new Random();
+            _random = new Random(seed);
 
             _terrainGenerator = terrain;
         }
 
         public void Generate()
         {
-            BaseBlock oakLogBlock = BlockManager.GetBlockByID(BlockIDs.OakWoodLog);
-            BaseBlock oakLeavesBlock = BlockManager.GetBlockByID(BlockIDs.OakLeaves);
+            Block oakLogBlock = BlockManager.GetBlockByIdentifier(BaseContent.OakWoodLogBlock);
+            Block oakLeavesBlock = BlockManager.GetBlockByIdentifier(BaseContent.OakLeavesBlock);
 
             for (int i = 0; i < _terrainGenerator.PotentialTrees.Count; i++)
             {
@@ -40,30 +34,62 @@ namespace VoxelGame.Chunks.Generation
 
                 var (position, height) = _terrainGenerator.PotentialTrees[i];
 
-                // Random.Next(0, height) returns 0 to height-1, and the clamp raises it to at
-                // least 4. For example, height 10 gives a trunk of 4 to 9 blocks.
-                int actualHeight = MathHelper.Clamp(_random.Next(0, height), 4, height);
-
-                for (int j = 0; j < actualHeight; j++)
-                {
-                    // A branch is tried at every trunk block, and j sets how long it can be. The
-                    // log is placed after the branch.
-                    GenerateBranch(oakLogBlock, oakLeavesBlock, position + (Vector3i.UnitY * j),
-                        j, actualHeight);
-                    _world.UpdateBlock(position + (Vector3i.UnitY * j), oakLogBlock);
-                }
-
-                // Generate leaves around the top of the tree.
-                GenerateLeavesNearBlock(oakLeavesBlock, position + (Vector3i.UnitY * (actualHeight > 5 ? actualHeight - 2 : actualHeight - 1)),
-                    1, MathHelper.Max(2, MathHelper.Min(actualHeight - 1, 5)));
+                TreeGenerator.GenerateTree(position, oakLogBlock, oakLeavesBlock, height, _random);
             }
+        }
+    }
+
+    /// <summary>
+    /// Grows one oak tree: a trunk, random side branches and leaf clusters, drawn from the given
+    /// random so the same seed grows the same tree.
+    /// </summary>
+    public class TreeGenerator
+    {
+        private World _world;
+        private Random _random;
+
+        private Vector3i[] _previousBranchDirections = new Vector3i[] { Vector3i.Zero, Vector3i.Zero, Vector3i.Zero, Vector3i.Zero };
+        private int _previousDirectionIndex = 0;
+
+        private TreeGenerator(Random random)
+        {
+            _world = World.Instance;
+            _random = random;
+        }
+
+        /// <summary>
+        /// Grows a tree with its lowest log at position; height is the open column above it.
+        /// </summary>
+        public static void GenerateTree(Vector3i position, Block oakLogBlock, Block oakLeavesBlock, int height, Random random)
+        {
+            new TreeGenerator(random).Generate(position, oakLogBlock, oakLeavesBlock, height);
+        }
+
+        private void Generate(Vector3i position, Block oakLogBlock, Block oakLeavesBlock, int height)
+        {
+            // Random.Next(0, height) returns 0 to height-1, and the clamp raises it to at
+            // least 4. For example, height 10 gives a trunk of 4 to 9 blocks.
+            int actualHeight = MathHelper.Clamp(_random.Next(0, height), 4, height);
+
+            for (int j = 0; j < actualHeight; j++)
+            {
+                // A branch is tried at every trunk block, and j sets how long it can be. The
+                // log is placed after the branch.
+                GenerateBranch(oakLogBlock, oakLeavesBlock, position + (Vector3i.UnitY * j),
+                    j, actualHeight);
+                _world.UpdateBlock(position + (Vector3i.UnitY * j), oakLogBlock);
+            }
+
+            // Generate leaves around the top of the tree.
+            GenerateLeavesNearBlock(oakLeavesBlock, position + (Vector3i.UnitY * (actualHeight > 5 ? actualHeight - 2 : actualHeight - 1)),
+                1, MathHelper.Max(2, MathHelper.Min(actualHeight - 1, 5)));
         }
 
         /// <summary>
         /// Branches recurse. The bias is multiplied by 0.3 at each level, so the chance to start
         /// one is 0.6, then 0.18, then 0.054.
         /// </summary>
-        private void GenerateBranch(BaseBlock wood, BaseBlock leaves, Vector3i currentBranchPosition, int currentHeight, int maxHeight,
+        private void GenerateBranch(Block wood, Block leaves, Vector3i currentBranchPosition, int currentHeight, int maxHeight,
             Vector3i? previousDirection = null, float branchingBias = 1.0f)
         {
             if ((_random.NextDouble() > 0.6 * branchingBias))
@@ -127,7 +153,7 @@ namespace VoxelGame.Chunks.Generation
             return length;
         }
 
-        private void GenerateLeavesNearBlock(BaseBlock leaves, Vector3i position, float currentPercentage, float density)
+        private void GenerateLeavesNearBlock(Block leaves, Vector3i position, float currentPercentage, float density)
         {
             // Jitters the progress by up to ±5%, so neighbouring clusters differ slightly in size.
             currentPercentage = currentPercentage * (1 + (((float)_random.NextDouble() - 0.5f) * 0.1f));
