@@ -1,0 +1,80 @@
+using System.Collections.Concurrent;
+using System.Runtime.ExceptionServices;
+using OpenTK.Mathematics;
+using OpenTK.Windowing.Common;
+using OpenTK.Windowing.Desktop;
+using VoxelGame.Engine.Chunks;
+using VoxelGame.Engine.Rendering;
+using VoxelGame.Engine.UI;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace VoxelGame.Tests;
+
+/// <summary>
+/// Runs test bodies on one thread that owns a window and its OpenGL context (no ImGui), after the
+/// same load steps the game's start takes: sprites, renderer, UI. Paths are relative to the output
+/// folder, as when the game runs.
+/// </summary>
+public static class Game
+{
+    private static readonly BlockingCollection<Action> _work = new();
+
+    static Game()
+    {
+        var ready = new ManualResetEventSlim();
+        Exception? failure = null;
+        new Thread(() =>
+        {
+            try
+            {
+                Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+                new GameWindow(new GameWindowSettings(), new NativeWindowSettings
+                {
+                    APIVersion = new Version(4, 4), Profile = ContextProfile.Core,
+                    Flags = ContextFlags.ForwardCompatible, ClientSize = new Vector2i(640, 360)
+                });
+                UISprites.Initialize();
+                new Renderer().Resize(new Vector2i(640, 360));
+                UIManager.Initialize();
+            }
+            catch (Exception e) { failure = e; }
+            ready.Set();
+            foreach (Action action in _work.GetConsumingEnumerable()) action();
+        }) { IsBackground = true }.Start();
+        ready.Wait();
+        if (failure != null) ExceptionDispatchInfo.Capture(failure).Throw();
+    }
+
+    /// <summary>Runs the body on the GL thread and rethrows what it throws.</summary>
+    public static void Run(Action body)
+    {
+        Exception? failure = null;
+        using var done = new ManualResetEventSlim();
+        _work.Add(() =>
+        {
+            try { body(); }
+            catch (Exception e) { failure = e; }
+            done.Set();
+        });
+        done.Wait();
+        if (failure != null) ExceptionDispatchInfo.Capture(failure).Throw();
+    }
+
+    /// <summary>A new world made the way "Create World" makes it (on the GL thread).</summary>
+    public static World NewWorld(int seed, int size = 4, string name = "Test World")
+    {
+        World world = new();
+        world.LoadOrGenerateWorld(new WorldSave
+        {
+            Information = new() { Name = name, SaveName = name.Replace(' ', '_'), WorldSize = size, WorldSeed = seed }
+        }, _ => { });
+        return world;
+    }
+
+    /// <summary>Plays frames of the given length through the renderer, as the window does.</summary>
+    public static void Frames(int count, double seconds = 0.02)
+    {
+        for (int i = 0; i < count; i++) Renderer.Instance!.Render(seconds);
+    }
+}
