@@ -590,9 +590,10 @@ namespace VoxelGame.BaseGame.Entities
             var forwardVector2 = inputDirection * MOVEMENT_SPEED * (isCrouching ? MOVEMENT_CROUCH_MULTIPLIER : isSprinting ? MOVEMENT_SPRINT_MULTIPLIER : 1);
             var velocity2 = isGrounded ? GROUND_CONTROL : AIR_CONTROL;
             // The velocity closes the gap to the target speed proportionally. A factor of 15 on
-            // the ground versus 3.5 in the air makes air steering much weaker.
+            // the ground versus 3.5 in the air makes air steering much weaker. A frame closes at
+            // most the whole gap, so slow frames do not overshoot and swing ever wider.
             var velocityGoal = (forwardVector2 - new Vector3(Velocity.X, 0, Velocity.Z)) * velocity2;
-            Velocity.Xz += velocityGoal.Xz * (float)timeDelta;
+            Velocity.Xz += velocityGoal.Xz * MathF.Min((float)timeDelta, 1 / velocity2);
 
             if (isJumping && isGrounded)
             {

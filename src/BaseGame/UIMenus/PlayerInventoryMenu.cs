@@ -41,7 +41,7 @@ public class PlayerInventoryMenu(PlayerEntity player) : IUIMenu
         UIManager.MenuScale();
 
         UIManager.AddUIElement(new ImageElement(new(0, 0.825f), new(9.1f, 2.75f), 0, new(0.2f, 0.2f, 0.2f, 0.7f), UISprites.Get(UISpriteID.Blank)));
-        UIManager.AddUIElement(new OutlinedTextElement(new(0, 1.95f), 0, Color4.White, Color4.Black, 0.015f, Font.DefaultFont, "Crafting"));
+        UIManager.AddUIElement(new OutlinedTextElement(new(0, 1.95f), 0, Color4.White, Color4.Black, 0.015f, Font.DefaultFont, "Crafting", 0.3f, TextElement.TextAlignment.Center));
 
         var availableRecipes = CraftingHelper.GetAvailableRecipes(BaseContent.SelfCraftingStation);
 

@@ -81,7 +81,7 @@ public class BlockModel
     /// </summary>
     private static readonly Vector3[] _convertNormalsValues =
         [
-        //                                 X   Z Y
+        //                                 X   Y Z
             new Vector3( 0, -1,  0).Normalized(), // 0
             new Vector3( 0, -1,  1).Normalized(), // 1
             new Vector3( 1, -1,  1).Normalized(),
@@ -108,7 +108,7 @@ public class BlockModel
             new Vector3(-1,  1,  0).Normalized(),
             new Vector3(-1,  1,  1).Normalized(),
             new Vector3( 0,  1,  0).Normalized(), // 25
-                                 // X   Z Y
+                                 // X   Y Z
         ];
     #endregion
 }
@@ -311,7 +311,6 @@ public class CustomModel : BlockModel
             {
                 var vert = v[i];
                 var n = vert.Normal;
-                (n.X, n.Z) = (n.Z, n.X);
                 verts[i] = new ChunkCustomVertex(vert.Position, vert.UV, ConvertNormalToIndex(n), animation);
             }
 

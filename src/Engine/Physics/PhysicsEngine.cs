@@ -39,9 +39,11 @@ public class PhysicsEngine
     public void Deregister(Entity entity) => _entities.Remove(entity);
 
     /// <summary>
-    /// Applies gravity, then moves each entity one axis at a time (Y first, so landing is settled
-    /// before sliding). An axis that is blocked stops short of the block and loses its velocity,
-    /// so a resting entity reads a vertical velocity of zero.
+    /// Applies half the gravity, moves each entity one axis at a time (Y first, so landing is
+    /// settled before sliding), then applies the other half unless the fall was blocked. The move
+    /// is then exact under gravity, so a jump is as high at any frame rate. An axis that is blocked
+    /// stops short of the block and loses its velocity, so a resting entity reads a vertical
+    /// velocity of zero.
     /// </summary>
     public void Update(double timeDelta)
     {
@@ -50,7 +52,7 @@ public class PhysicsEngine
         foreach (Entity entity in _entities)
         {
             if (entity.HasGravity)
-                entity.Velocity.Y -= GRAVITY * dt;
+                entity.Velocity.Y -= GRAVITY * dt / 2;
 
             for (int axis = 1; axis < 4; axis++)
             {
@@ -66,6 +68,9 @@ public class PhysicsEngine
 
                 Axis(ref entity.Position, a) += moved;
             }
+
+            if (entity.HasGravity && entity.Velocity.Y != 0)
+                entity.Velocity.Y -= GRAVITY * dt / 2;
         }
     }
 

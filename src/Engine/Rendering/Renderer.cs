@@ -313,7 +313,9 @@ public class Renderer
         Camera shadowCamera =
             new(new Vector4(-orthoSize, orthoSize, -orthoSize, orthoSize), -orthoSize, orthoSize);
         
-        shadowCamera.Rotation = Quaternion.FromEulerAngles(0, 0, 180) * GetSunRotation();
+        // A camera turns the world by its rotation, so the inverse sun rotation makes it look along
+        // -lightDir, from the sun the lighting and the sky use.
+        shadowCamera.Rotation = Quaternion.FromEulerAngles(0, 0, 180) * GetSunRotation().Inverted();
         // The position is copied component by component, so the shadow camera holds its own value.
         shadowCamera.Position = new Vector3(GlobalCamera.Position.X, GlobalCamera.Position.Y, GlobalCamera.Position.Z);
         
