@@ -156,6 +156,28 @@ public class PlayerTests
             player.Velocity.X = 4;
             for (int i = 0; i < 20; i++) world.PhysicsEngine!.Update(0.02);
             Assert.Equal(Spot.X + 1 - 0.3125f, player.Position.X, 3);
+
+            // A jump reaches its height (8.75^2 / 2g) even in one long frame.
+            player.Velocity = new Vector3(0, 8.75f, 0);
+            world.PhysicsEngine!.Update(8.75 / 28);
+            Assert.Equal(Spot.Y + 1 + 8.75f * 8.75f / 56, player.Position.Y, 3);
+        });
+    }
+
+    [Fact]
+    public void ASlowFrameStopsSlidingInsteadOfThrowingBack()
+    {
+        Game.Run(() =>
+        {
+            NewWorld();
+            for (int x = 0; x < 4; x++) BlockManager.ReplaceBlock(Spot + new Vector3i(x, 0, 0), B(BaseContent.StoneBlock));
+            var player = new PlayerEntity(Spot + new Vector3(0.5f, 1, 0.5f)) { Velocity = new Vector3(4, 0, 0) };
+            Engine.Entities.EntityManager.RegisterEntity(player);
+            DroppedItem item = DroppedItem.CreateNew(I(BaseContent.DirtBlockItem), 1, Spot + new Vector3(3.5f, 1, 0.5f), new Vector3(-4, 0, 0));
+
+            Game.Frames(1, 0.5);
+            Assert.InRange(player.Velocity.X, 0, 4);
+            Assert.InRange(item.Velocity.X, -4, 0);
         });
     }
 

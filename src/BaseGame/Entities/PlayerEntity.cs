@@ -363,8 +363,8 @@ namespace VoxelGame.BaseGame.Entities
             rotation += (byte)cameraRotation;
 
             // While left is held the highlight shrinks to 1 - progress. Otherwise it eases back
-            // toward 1, at a rate that also scales with the current size.
-            _renderHighlightScaling = Input.Mouse(OpenTK.Windowing.GraphicsLibraryFramework.MouseButton.Left) ? 1 - _breakingProgress : MathHelper.Lerp(_renderHighlightScaling, 1, _renderHighlightScaling * timeDelta * 20);
+            // toward 1, at a rate that also scales with the current size, never past 1 in a frame.
+            _renderHighlightScaling = Input.Mouse(OpenTK.Windowing.GraphicsLibraryFramework.MouseButton.Left) ? 1 - _breakingProgress : MathHelper.Lerp(_renderHighlightScaling, 1, MathF.Min(_renderHighlightScaling * timeDelta * 20, 1));
 
             if (UIManager.UIShown && BaseContent.BlockHighlightMesh != null && BaseContent.BlockHighlightMaterial != null)
             {
@@ -580,8 +580,9 @@ namespace VoxelGame.BaseGame.Entities
             }
 
             // The blend factor is 8 * timeDelta, about 0.13 per frame at 60 frames per second.
-            // This eases the FOV in over several frames.
-            _camera.Fov = MathHelper.Lerp(_camera.Fov, targetFov, 8 * timeDelta);
+            // This eases the FOV in over several frames; capped at 1, a slow frame does not
+            // overshoot.
+            _camera.Fov = MathHelper.Lerp(_camera.Fov, targetFov, MathF.Min(8 * timeDelta, 1));
 
             // Movement logic.
             inputDirection = Quaternion.FromEulerAngles(0, MathHelper.DegreesToRadians(-CameraRotation.Y), 0) * inputDirection;
@@ -730,8 +731,8 @@ namespace VoxelGame.BaseGame.Entities
             _camera.Rotation = Quaternion.FromEulerAngles(MathHelper.DegreesToRadians(CameraRotation.X), MathHelper.DegreesToRadians(CameraRotation.Y), 0);
 
             // The eye height eases between standing and crouching at 10 * timeDelta per frame
-            // instead of snapping.
-            _currentCameraHeight = MathHelper.Lerp(_currentCameraHeight, isCrouching ? CROUCH_CAMERA_HEIGHT : CAMERA_HEIGHT, 10 * timeDelta);
+            // (at most the whole way) instead of snapping.
+            _currentCameraHeight = MathHelper.Lerp(_currentCameraHeight, isCrouching ? CROUCH_CAMERA_HEIGHT : CAMERA_HEIGHT, MathF.Min(10 * timeDelta, 1));
 
             _camera.Position = Position + (Vector3.UnitY * _currentCameraHeight);
         }

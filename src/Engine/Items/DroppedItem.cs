@@ -188,8 +188,9 @@ public class DroppedItem : Entity
         // Apply drag
         if (Velocity.Y == 0)
         {
-            // If the item has 0 Y velocity, it is on the ground and should friction apply quickly
-            Velocity -= Velocity * 4 * timeDelta;
+            // If the item has 0 Y velocity, it is on the ground and should friction apply quickly,
+            // at most stopping it in a slow frame rather than throwing it back.
+            Velocity -= Velocity * MathF.Min(4 * timeDelta, 1);
         }
         else
         {
