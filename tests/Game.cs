@@ -3,7 +3,10 @@ using System.Runtime.ExceptionServices;
 using OpenTK.Mathematics;
 using OpenTK.Windowing.Common;
 using OpenTK.Windowing.Desktop;
+using VoxelGame.Engine;
+using VoxelGame.Engine.Blocks;
 using VoxelGame.Engine.Chunks;
+using VoxelGame.Engine.Items;
 using VoxelGame.Engine.Rendering;
 using VoxelGame.Engine.UI;
 
@@ -61,15 +64,31 @@ public static class Game
         if (failure != null) ExceptionDispatchInfo.Capture(failure).Throw();
     }
 
-    /// <summary>A new world made the way "Create World" makes it (on the GL thread).</summary>
+    /// <summary>
+    /// A new world made the way "Create World" makes it (on the GL thread), after the previous one
+    /// was unloaded as "Save and Exit" does. Frames then run with the UI hidden (F1): the tests have
+    /// no ImGui context for its hover checks.
+    /// </summary>
     public static World NewWorld(int seed, int size = 4, string name = "Test World")
     {
+        if (World.Instance != null) GlobalEvents.OnWorldUnloading(World.Instance);
+        UIManager.UIShown = false;
         World world = new();
         world.LoadOrGenerateWorld(new WorldSave
         {
             Information = new() { Name = name, SaveName = name.Replace(' ', '_'), WorldSize = size, WorldSeed = seed }
         }, _ => { });
         return world;
+    }
+
+    public static Block B(Identifier id) => BlockManager.GetBlockByIdentifier(id);
+
+    public static Item I(Identifier id) => ItemManager.GetItemByIdentifier(id)!;
+
+    public static Identifier At(Vector3i cell)
+    {
+        World.Instance!.GetBlock(cell, out Block? block);
+        return block!.Identifier;
     }
 
     /// <summary>Plays frames of the given length through the renderer, as the window does.</summary>

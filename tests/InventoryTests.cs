@@ -12,6 +12,8 @@ using VoxelGame.Engine.Entities;
 using VoxelGame.Engine.Items;
 using VoxelGame.Engine.UI;
 
+using static VoxelGame.Tests.Game;
+
 namespace VoxelGame.Tests;
 
 /// <summary>
@@ -26,16 +28,9 @@ public class InventoryTests
 
     private static World NewWorld()
     {
-        if (World.Instance != null) GlobalEvents.OnWorldUnloading(World.Instance);
         UIManager.CloseUIMenu();
-        // Frames run with the UI hidden: the tests have no ImGui context for its hover checks.
-        UIManager.UIShown = false;
         return Game.NewWorld(7, 2);
     }
-
-    private static Item I(Identifier id) => ItemManager.GetItemByIdentifier(id)!;
-
-    private static Block B(Identifier id) => BlockManager.GetBlockByIdentifier(id);
 
     private static DroppedItem[] DropsNear(Vector3 position) => DroppedItem.GetDroppedItemsInRange(position, 1.5f);
 

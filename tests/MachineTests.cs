@@ -9,13 +9,12 @@ using VoxelGame.Engine.Chunks;
 using VoxelGame.Engine.Items;
 using VoxelGame.Engine.UI;
 
+using static VoxelGame.Tests.Game;
+
 namespace VoxelGame.Tests;
 
 public class MachineTests
 {
-    private static Block B(Identifier id) => BlockManager.GetBlockByIdentifier(id);
-    private static Item I(Identifier id) => ItemManager.GetItemByIdentifier(id);
-
     /// <summary>Plays frames until the world has run about this many ticks, with the UI hidden
     /// (F1), since the tests have no ImGui context for the menus' hover checks.</summary>
     private static void Ticks(int count)

@@ -8,6 +8,8 @@ using VoxelGame.Engine.Items;
 using VoxelGame.Engine.Physics;
 using VoxelGame.Engine.UI;
 
+using static VoxelGame.Tests.Game;
+
 namespace VoxelGame.Tests;
 
 /// <summary>
@@ -18,26 +20,10 @@ public class PlayerTests
 {
     private static readonly Vector3i Spot = new(20, 160, 20);
 
-    /// <summary>A new small world, after unloading the previous test's world as "Save and Exit" does.</summary>
-    private static World NewWorld()
-    {
-        if (World.Instance != null) GlobalEvents.OnWorldUnloading(World.Instance);
-        // Frames run with the UI hidden (F1): the tests have no ImGui context for its hover checks.
-        UIManager.UIShown = false;
-        return Game.NewWorld(99, 2);
-    }
-
-    private static Block B(Identifier id) => BlockManager.GetBlockByIdentifier(id);
-
-    private static Item I(Identifier id) => ItemManager.GetItemByIdentifier(id)!;
+    private static World NewWorld() => Game.NewWorld(99, 2);
 
     private static DroppedItem[] DropsAt(Vector3i cell) => DroppedItem.GetDroppedItemsInRange(cell + new Vector3(0.5f, 0.5f, 0.5f), 1f);
 
-    private static Identifier At(Vector3i cell)
-    {
-        World.Instance!.GetBlock(cell, out Block? block);
-        return block!.Identifier;
-    }
 
     [Fact]
     public void BreakingABlockDropsItsLootAndNothingWithoutTheRequiredTool()

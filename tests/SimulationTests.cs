@@ -6,6 +6,8 @@ using VoxelGame.Engine.Chunks;
 using VoxelGame.Engine.Items;
 using VoxelGame.Engine.UI;
 
+using static VoxelGame.Tests.Game;
+
 namespace VoxelGame.Tests;
 
 /// <summary>
@@ -16,20 +18,8 @@ public class SimulationTests
 {
     private static readonly Vector3i Spot = new(20, 160, 20);
 
-    private static World NewWorld()
-    {
-        if (World.Instance != null) GlobalEvents.OnWorldUnloading(World.Instance);
-        UIManager.UIShown = false;
-        return Game.NewWorld(77, 2);
-    }
+    private static World NewWorld() => Game.NewWorld(77, 2);
 
-    private static Block B(Identifier id) => BlockManager.GetBlockByIdentifier(id);
-
-    private static Identifier At(Vector3i cell)
-    {
-        World.Instance!.GetBlock(cell, out Block? block);
-        return block!.Identifier;
-    }
 
     /// <summary>A random tick of one cell, the call Chunk.Tick makes for each cell it picks.</summary>
     private static void RandomTick(Vector3i cell, ulong tick)

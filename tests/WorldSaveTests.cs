@@ -11,6 +11,8 @@ using VoxelGame.Engine.Items;
 using VoxelGame.Engine.UI;
 using VoxelGame.Engine.UI.Menus;
 
+using static VoxelGame.Tests.Game;
+
 namespace VoxelGame.Tests;
 
 public class WorldSaveTests
@@ -35,8 +37,6 @@ public class WorldSaveTests
     /// <summary>A new world after the previous one was unloaded the way "Save and Exit" does.</summary>
     private static World Fresh(int seed, string name)
     {
-        UIManager.UIShown = false;
-        if (World.Instance != null) GlobalEvents.OnWorldUnloading(World.Instance);
         Directory.CreateDirectory("./WorldSaves");
         File.Delete("./WorldSaves/" + name.Replace(' ', '_') + ".sav");
         return Game.NewWorld(seed, 4, name);
