@@ -46,6 +46,13 @@ public class PlayerTests
 
             Assert.True(BlockManager.BreakBlock(mined, ToolType.Pickaxe, Hardness.Flint, player));
             Assert.Equal(BaseContent.StoneBlockItem, Assert.Single(DropsAt(mined)).Item.Identifier);
+
+            // The tool picks the loot table: grass blades cut with a knife give fiber.
+            Vector3i blades = Spot + new Vector3i(9, 0, 0);
+            BlockManager.ReplaceBlock(blades - Vector3i.UnitY, B(BaseContent.GrassBlock));
+            BlockManager.ReplaceBlock(blades, B(BaseContent.GrassBladesBlock));
+            Assert.True(BlockManager.BreakBlock(blades, ToolType.Knife, Hardness.Copper, player));
+            Assert.Equal(BaseContent.FiberItem, Assert.Single(DropsAt(blades)).Item.Identifier);
         });
     }
 
