@@ -1,14 +1,8 @@
 using System.Collections.Concurrent;
 using System.Runtime.ExceptionServices;
-using OpenTK.Mathematics;
 using OpenTK.Windowing.Common;
 using OpenTK.Windowing.Desktop;
-using VoxelGame.Engine;
-using VoxelGame.Engine.Blocks;
-using VoxelGame.Engine.Chunks;
-using VoxelGame.Engine.Items;
 using VoxelGame.Engine.Rendering;
-using VoxelGame.Engine.UI;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 

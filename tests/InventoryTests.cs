@@ -1,18 +1,9 @@
 using System.Reflection;
-using OpenTK.Mathematics;
-using VoxelGame.BaseGame;
 using VoxelGame.BaseGame.Blocks.Crafting;
 using VoxelGame.BaseGame.Blocks.Misc;
 using VoxelGame.BaseGame.Entities;
 using VoxelGame.BaseGame.UIMenus;
-using VoxelGame.Engine;
-using VoxelGame.Engine.Blocks;
-using VoxelGame.Engine.Chunks;
 using VoxelGame.Engine.Entities;
-using VoxelGame.Engine.Items;
-using VoxelGame.Engine.UI;
-
-using static VoxelGame.Tests.Game;
 
 namespace VoxelGame.Tests;
 

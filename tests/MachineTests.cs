@@ -1,15 +1,6 @@
-using OpenTK.Mathematics;
-using VoxelGame.BaseGame;
 using VoxelGame.BaseGame.Blocks;
 using VoxelGame.BaseGame.Blocks.Mechanical;
 using VoxelGame.BaseGame.Blocks.Misc;
-using VoxelGame.Engine;
-using VoxelGame.Engine.Blocks;
-using VoxelGame.Engine.Chunks;
-using VoxelGame.Engine.Items;
-using VoxelGame.Engine.UI;
-
-using static VoxelGame.Tests.Game;
 
 namespace VoxelGame.Tests;
 

@@ -1,14 +1,5 @@
-using OpenTK.Mathematics;
-using VoxelGame.BaseGame;
 using VoxelGame.BaseGame.Entities;
-using VoxelGame.Engine;
-using VoxelGame.Engine.Blocks;
-using VoxelGame.Engine.Chunks;
-using VoxelGame.Engine.Items;
 using VoxelGame.Engine.Physics;
-using VoxelGame.Engine.UI;
-
-using static VoxelGame.Tests.Game;
 
 namespace VoxelGame.Tests;
 

@@ -1,13 +1,3 @@
-using OpenTK.Mathematics;
-using VoxelGame.BaseGame;
-using VoxelGame.Engine;
-using VoxelGame.Engine.Blocks;
-using VoxelGame.Engine.Chunks;
-using VoxelGame.Engine.Items;
-using VoxelGame.Engine.UI;
-
-using static VoxelGame.Tests.Game;
-
 namespace VoxelGame.Tests;
 
 /// <summary>

@@ -1,17 +1,8 @@
 using System.Reflection;
-using OpenTK.Mathematics;
-using VoxelGame.BaseGame;
 using VoxelGame.BaseGame.Blocks.Misc;
 using VoxelGame.BaseGame.Entities;
-using VoxelGame.Engine;
-using VoxelGame.Engine.Blocks;
-using VoxelGame.Engine.Chunks;
 using VoxelGame.Engine.Entities;
-using VoxelGame.Engine.Items;
-using VoxelGame.Engine.UI;
 using VoxelGame.Engine.UI.Menus;
-
-using static VoxelGame.Tests.Game;
 
 namespace VoxelGame.Tests;
 

@@ -1,9 +1,3 @@
-using OpenTK.Mathematics;
-using VoxelGame.BaseGame;
-using VoxelGame.Engine.Blocks;
-using VoxelGame.Engine;
-using VoxelGame.Engine.Chunks;
-
 namespace VoxelGame.Tests;
 
 public class WorldTests

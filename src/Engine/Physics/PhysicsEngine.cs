@@ -98,10 +98,9 @@ public class PhysicsEngine
     {
         hit = default;
 
-        float length = MathF.Sqrt(direction.X * direction.X + direction.Y * direction.Y + direction.Z * direction.Z);
-        if (length == 0)
+        if (direction.Length == 0)
             return false;
-        direction = new Vector3(direction.X / length, direction.Y / length, direction.Z / length);
+        direction = direction.Normalized();
 
         Vector3i cell = new((int)MathF.Floor(origin.X), (int)MathF.Floor(origin.Y), (int)MathF.Floor(origin.Z));
         Vector3i step = new(MathF.Sign(direction.X), MathF.Sign(direction.Y), MathF.Sign(direction.Z));
