@@ -60,6 +60,7 @@ public class WorldSaveTests
 
             // "Play Selected" reads the file the way the world list does and loads it into a new World.
             var save = (WorldSave)Call(typeof(WorldSelectionScreen), "ReadWorldSave", "./WorldSaves/Save_Trip.sav", 0L)!;
+            save.Entities.Add(Guid.NewGuid(), "not an entity"u8.ToArray()); // one corrupt entry is skipped alone
             World loaded = new();
             loaded.LoadOrGenerateWorld(save, _ => { });
 

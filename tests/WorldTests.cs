@@ -29,4 +29,13 @@ public class WorldTests
             Assert.Equal(b, Column(again, 90, 20));
         });
     }
+
+    [Fact]
+    public void UpsideDownRotationsMapSideTexturesLikeTheUprightOnes()
+    {
+        var remap = (byte[])typeof(VoxelGame.Engine.Chunks.Generation.MeshGenerator)
+            .GetField("FACE_ROTATION_TEXTURE_REMAP", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!.GetValue(null)!;
+        IEnumerable<string> Sides(int first) => Enumerable.Range(first, 4).Select(r => string.Join(",", remap[(r * 6)..(r * 6 + 4)]));
+        Assert.Equal(Sides(0).Order(), Sides(4).Order());
+    }
 }

@@ -84,8 +84,7 @@ namespace VoxelGame.Entities
             Count = count;
             this.Velocity = velocity;
 
-            // This collider is 0.5 wide and tall, while a loaded item gets 0.6, so an item's box
-            // changes size across a save and load.
+            // The collider is 0.5 wide and tall, the same as a loaded item's.
             Collider = new Box3(new Vector3(-0.25f, 0, -0.25f), new Vector3(0.25f, 0.5f, 0.25f));
 
             _droppedItems.Add(this);
@@ -104,7 +103,7 @@ namespace VoxelGame.Entities
             Count    = reader.ReadByte();
             TimeSinceDropped = reader.ReadSingle();
 
-            Collider = new Box3(new Vector3(-0.3f, 0, -0.3f), new Vector3(0.3f, 0.6f, 0.3f));
+            Collider = new Box3(new Vector3(-0.25f, 0, -0.25f), new Vector3(0.25f, 0.5f, 0.25f));
 
             // An unknown item ID loads as an orphan: it is neither tracked nor started, so it is
             // never drawn, merged or saved again.

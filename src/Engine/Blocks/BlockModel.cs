@@ -171,10 +171,10 @@ public class CropModel : BlockModel
                 RenderType = BlockRenderType.NoneBlocking,
                 Vertices =
                 [
-                    new(new Vector3(0.00f, 0.00f, 0.8f), Vector2.UnitY, ConvertNormalToIndex(new Vector3(+1f, 0, -1).Normalized()), animation[0]),
-                    new(new Vector3(0.00f, 1.00f, 0.8f), Vector2.Zero, ConvertNormalToIndex(new Vector3(+1f, 0, -1).Normalized()), animation[1]),
-                    new(new Vector3(1.00f, 1.00f, 0.8f), Vector2.UnitX, ConvertNormalToIndex(new Vector3(+1f, 0, -1).Normalized()), animation[2]),
-                    new(new Vector3(1.00f, 0.00f, 0.8f), Vector2.One, ConvertNormalToIndex(new Vector3(+1f, 0, -1).Normalized()), animation[3]),
+                    new(new Vector3(0.00f, 0.00f, 0.8f), Vector2.UnitY, ConvertNormalToIndex(new Vector3(0, 0, +1f)), animation[0]),
+                    new(new Vector3(0.00f, 1.00f, 0.8f), Vector2.Zero, ConvertNormalToIndex(new Vector3(0, 0, +1f)), animation[1]),
+                    new(new Vector3(1.00f, 1.00f, 0.8f), Vector2.UnitX, ConvertNormalToIndex(new Vector3(0, 0, +1f)), animation[2]),
+                    new(new Vector3(1.00f, 0.00f, 0.8f), Vector2.One, ConvertNormalToIndex(new Vector3(0, 0, +1f)), animation[3]),
                 ],
                 TextureIndexes =
                 [

@@ -166,9 +166,8 @@ public class EntityInventory
                 }
                 else
                 {
-                    // Takes the space left in this stack from the count. The byte cast wraps for
-                    // differences over 255.
-                    count -= (byte)(item.MaxStackSize - _inventorySlots[i].ItemCount);
+                    // Takes the space left in this stack from the count.
+                    count -= item.MaxStackSize - _inventorySlots[i].ItemCount;
                     _inventorySlots[i].ItemCount = item.MaxStackSize;
                 }
             }

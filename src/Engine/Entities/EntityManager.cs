@@ -51,10 +51,10 @@ public static class EntityManager
         foreach (var entitySave in save.Entities)
         {
             StateStorage storage = new StateStorage();
-            storage.Deserialize(System.Text.Encoding.UTF8.GetString(entitySave.Value));
             
             try
             {
+                storage.Deserialize(System.Text.Encoding.UTF8.GetString(entitySave.Value));
                 storage.GetString("Identifier", out string identifierString);
                 Identifier identifier = new Identifier(identifierString);
 

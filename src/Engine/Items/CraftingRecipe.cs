@@ -66,7 +66,7 @@ public readonly struct CraftingRecipe(CraftingItem output, CraftingItem[] requir
         UIManager.AddUIElement(new OutlinedTextElement(new Vector2(0, -0.5f - descriptionHeight), 0, Color4.White, Color4.Black, 0.01f, Font.DefaultFont, ingedrediants, 0.2f, TextElement.TextAlignment.TopLeft));
 
         string craftableAt = "Craftable From: \n";
-        CraftingStation[] craftingStations = CraftingHelper.GetCraftingStations(Output.Item);
+        CraftingStation[] craftingStations = [.. CraftingStations.Select(CraftingHelper.GetCraftingStation)];
         for (int i = 0; i < craftingStations.Length; i++)
         {
             string craftingStation = $"   {craftingStations[i].DisplayName}";

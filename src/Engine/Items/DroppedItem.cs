@@ -224,7 +224,7 @@ public class DroppedItem : Entity
                     // Partial merge: this stack fills exactly to MaxStackSize and the other keeps
                     // the remainder. For example, with a limit of 64, counts of 50 and 20 become
                     // 64 and 6.
-                    byte fillAmount = (byte)(Item.MaxStackSize - Count);
+                    int fillAmount = Item.MaxStackSize - Count;
                     nearby[i].Count -= fillAmount;
                     Count += fillAmount;
                     break;

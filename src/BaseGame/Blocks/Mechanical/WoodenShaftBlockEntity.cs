@@ -78,7 +78,7 @@ namespace VoxelGame.BaseGame.Blocks.Mechanical
             // time, gets its axis orientation from Y and Z, and is finally moved to the block
             // centre.
             var transform = Matrix4.CreateTranslation(-.5f, -.5f, .5f) *
-                            Matrix4.CreateRotationX(MathHelper.DegreesToRadians((float)(globalTime * RotationSpeed % 360) * 180 * RotationSpeed)) *
+                            Matrix4.CreateRotationX(MathHelper.DegreesToRadians((float)(globalTime * 180 * RotationSpeed % 360))) *
                             Matrix4.CreateRotationY(MathHelper.DegreesToRadians(_cachedRotation.X)) *
                             Matrix4.CreateRotationZ(MathHelper.DegreesToRadians(_cachedRotation.Y)) *
                             Matrix4.CreateTranslation(BlockPosition.X + .5f, BlockPosition.Y + .5f, BlockPosition.Z + .5f);

@@ -246,7 +246,7 @@ namespace VoxelGame.Engine.Chunks.Generation
                 for (int i = 0; i < _previousBranchDirections.Length; i++)
                 {
                     if (_previousBranchDirections[i] == direction)
-                        direction = GetBranchDirection(previousDirection);
+                        return GetBranchDirection(previousDirection);
                 }
 
                 _previousBranchDirections[_previousDirectionIndex] = direction;

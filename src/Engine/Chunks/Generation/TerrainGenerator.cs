@@ -167,6 +167,12 @@ namespace VoxelGame.Engine.Chunks.Generation
                             localPosition.Z * 32 +
                             localPosition.Y * 1024] = replacement;
                     }
+
+                    // A column still open at the world's top is kept the same way.
+                    if (treeHeight >= 4)
+                    {
+                        PotentialTrees.Add((new Vector3i(i, _world.Size.Y * 32 - treeHeight, k), treeHeight));
+                    }
                 }
             }
         }
