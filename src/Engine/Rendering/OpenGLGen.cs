@@ -101,7 +101,7 @@ public static class OpenGLGen
         _frameBuffers.Add(fbo);
         GL.BindFramebuffer(FramebufferTarget.Framebuffer, fbo);
 
-        int depthMap = GL.GenTexture();
+        int depthMap = GenerateTexture();
         GL.BindTexture(TextureTarget.Texture2D, depthMap);
         GL.TexImage2D(TextureTarget.Texture2D, 0, PixelInternalFormat.DepthComponent32f, size, size, 0, PixelFormat.DepthComponent, PixelType.Float, nint.Zero);
         GL.TexParameterI(TextureTarget.Texture2D, TextureParameterName.TextureMinFilter, new int[] { (int)TextureMagFilter.Nearest });
@@ -173,7 +173,8 @@ public static class OpenGLGen
                 continue;
             }
 
-            if (AttributeIsInt(attribute.Type))
+            // A normalized integer attribute, such as a packed colour, is read as floats.
+            if (AttributeIsInt(attribute.Type) && !attribute.Normalized)
             {
                 var intType = (VertexAttribIntegerType)attribute.Type;
                 GL.VertexAttribIPointer(loc, attribute.Size, intType, attribute.Stride, new IntPtr(attribute.Offset));
@@ -453,6 +454,11 @@ public static class OpenGLGen
         foreach (var texture in _textures)
         {
             GL.DeleteTexture(texture);
+        }
+
+        foreach (var frameBuffer in _frameBuffers)
+        {
+            GL.DeleteFramebuffer(frameBuffer);
         }
     }
 }

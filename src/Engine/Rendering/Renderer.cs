@@ -283,7 +283,7 @@ public class Renderer
             return;
         }
         
-        const int shadowMapSize = 4192;
+        const int shadowMapSize = 4096;
         
         _shadowBuffer ??= OpenGLGen.GenShadowMap(shadowMapSize);
 

@@ -200,8 +200,9 @@ namespace VoxelGame.Engine.Shaders
         protected virtual void Dispose(bool disposing)
         {
             // The flag makes sure the program is only deleted once, however many times Dispose is
-            // called.
-            if (!shaderHasBeenDisposed)
+            // called. The finalizer runs on the collector's thread, which has no GL context, so
+            // only Dispose deletes it.
+            if (disposing && !shaderHasBeenDisposed)
             {
                 GL.DeleteProgram(_handle);
                 shaderHasBeenDisposed = true;
@@ -209,7 +210,7 @@ namespace VoxelGame.Engine.Shaders
         }
         ~Shader()
         {
-            GL.DeleteProgram(_handle);
+            Dispose(false);
         }
 
         public void Dispose()

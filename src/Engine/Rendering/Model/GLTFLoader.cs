@@ -238,14 +238,15 @@ namespace VoxelGame.Engine.Rendering.Model
                 metallicRoughness = UISprites.Get(UISpriteID.Blank);
             }
 
-            // Unnamed materials get a random GUID name, so no submesh can match them by name.
-            existingMaterials.Add(new Material(material.Name ?? Guid.NewGuid().ToString(), Renderer.StandardShader, albedo, metallicRoughness, null, metallicFactor, roughnessFactor, occlusionStrength));
+            // Unnamed materials are named after their index, the name their submeshes look for.
+            existingMaterials.Add(new Material(material.Name ?? "Unnamed material " + material.LogicalIndex, Renderer.StandardShader, albedo, metallicRoughness, null, metallicFactor, roughnessFactor, occlusionStrength));
         }
 
         private static Texture ReadTextureFromChannel(MaterialChannel channel)
         {
-            // Any mag filter other than NEAREST, including an unset one, gives linear filtering.
-            TextureFiltering textureFiltering = channel.TextureSampler.MagFilter == TextureInterpolationFilter.NEAREST ? TextureFiltering.Point : TextureFiltering.Linear;
+            // Any mag filter other than NEAREST, including an unset one or no sampler at all, gives
+            // linear filtering.
+            TextureFiltering textureFiltering = channel.TextureSampler?.MagFilter == TextureInterpolationFilter.NEAREST ? TextureFiltering.Point : TextureFiltering.Linear;
 
             // Embedded image bytes are decoded in memory to RGBA. Otherwise the texture is loaded
             // from the image's source path.
@@ -375,7 +376,8 @@ namespace VoxelGame.Engine.Rendering.Model
                     throw new InvalidDataException("Positions, normals, and UVs much match the same length. Tangents included if they were exported.");
                 }
 
-                subMesh.MaterialName = primitive.Material?.Name ?? Guid.NewGuid().ToString();
+                // A primitive without a material gets a random name, so it falls back to the default.
+                subMesh.MaterialName = primitive.Material == null ? Guid.NewGuid().ToString() : primitive.Material.Name ?? "Unnamed material " + primitive.Material.LogicalIndex;
 
                 subMeshes.Add(subMesh);
             }

@@ -9,16 +9,13 @@ public static class OBJLoader
     [Obsolete("OBJ file loading is deprecated and will be removed in the future. Please use GLTF models!")]
     public static (Vertex[], uint[]) LoadObjModel(string filePath)
     {
-        StreamReader reader;
-        if (File.Exists(filePath))
-        {
-            reader = new StreamReader(filePath);
-            Console.WriteLine("Loading OBJ model: " + filePath);
-        }
-        else
+        if (!File.Exists(filePath))
         {
             throw new Exception("Model file with name " + filePath + " doesn't exist!");
         }
+
+        using StreamReader reader = new StreamReader(filePath);
+        Console.WriteLine("Loading OBJ model: " + filePath);
 
         List<Vector3> verticesList = [];
         List<Vector3> normalsList = [];
@@ -27,13 +24,12 @@ public static class OBJLoader
         string? line = reader.ReadLine();
 
         // Only lines before the first face line are read as data; a "v", "vn" or "vt" line after a
-        // face is parsed as a face instead.
+        // face is skipped.
         while (line != null && (line.Length == 0 || line[0] != 'f'))
         {
-            // A single space is the only separator; doubled spaces or tabs shift the fields and
-            // break the parse.
-            string[] splitLine = line.Split(' ');
-            switch (splitLine[0])
+            // Spaces and tabs separate the fields, however many there are in a row.
+            string[] splitLine = line.Split([' ', '\t'], StringSplitOptions.RemoveEmptyEntries);
+            switch (splitLine.FirstOrDefault())
             {
                 case "v":
                     verticesList.Add(new Vector3(float.Parse(splitLine[1], CultureInfo.InvariantCulture), float.Parse(splitLine[2], CultureInfo.InvariantCulture), float.Parse(splitLine[3], CultureInfo.InvariantCulture)));
@@ -54,14 +50,21 @@ public static class OBJLoader
         Vector2[] texCoords = texCoordsList.ToArray();
         
         Queue<uint> indices = new Queue<uint>();
-        // Normals and texture coordinates are stored per position index, so each position keeps
-        // only one of each.
-        Vector3[] finalNorms = new Vector3[vertices.Length];
-        Vector2[] finalTexCoords = new Vector2[vertices.Length];
+        // Each distinct position/texture/normal triple becomes one output vertex, so faces that
+        // share a position with different normals or texture coordinates keep their own.
+        List<Vertex> finalVertices = [];
+        Dictionary<(int, int, int), uint> vertexIndices = [];
 
         while (line != null)
         {
-            string[] splitLine = line.Split(' ');
+            string[] splitLine = line.Split([' ', '\t'], StringSplitOptions.RemoveEmptyEntries);
+
+            // Material, smoothing, group and blank lines between the faces are skipped.
+            if (splitLine.FirstOrDefault() != "f")
+            {
+                line = reader.ReadLine();
+                continue;
+            }
 
             // Each face must be a triangle written as "pos/tex/norm"; a missing slash part or a
             // fourth corner throws or is dropped.
@@ -71,34 +74,28 @@ public static class OBJLoader
 
             // OBJ indices are 1-based, hence the subtraction; e.g. "f 3/1/2" stores position 2,
             // texture 0, normal 1. Negative relative indices fail.
-            ProcessVertex(int.Parse(point1[0], CultureInfo.InvariantCulture) - 1, int.Parse(point1[1], CultureInfo.InvariantCulture) - 1, int.Parse(point1[2], CultureInfo.InvariantCulture) - 1, ref indices, ref finalTexCoords, ref finalNorms, ref texCoords, ref normals);
-            ProcessVertex(int.Parse(point2[0], CultureInfo.InvariantCulture) - 1, int.Parse(point2[1], CultureInfo.InvariantCulture) - 1, int.Parse(point2[2], CultureInfo.InvariantCulture) - 1, ref indices, ref finalTexCoords, ref finalNorms, ref texCoords, ref normals);
-            ProcessVertex(int.Parse(point3[0], CultureInfo.InvariantCulture) - 1, int.Parse(point3[1], CultureInfo.InvariantCulture) - 1, int.Parse(point3[2], CultureInfo.InvariantCulture) - 1, ref indices, ref finalTexCoords, ref finalNorms, ref texCoords, ref normals);
+            ProcessVertex(int.Parse(point1[0], CultureInfo.InvariantCulture) - 1, int.Parse(point1[1], CultureInfo.InvariantCulture) - 1, int.Parse(point1[2], CultureInfo.InvariantCulture) - 1, ref indices, ref finalVertices, ref vertexIndices, ref vertices, ref texCoords, ref normals);
+            ProcessVertex(int.Parse(point2[0], CultureInfo.InvariantCulture) - 1, int.Parse(point2[1], CultureInfo.InvariantCulture) - 1, int.Parse(point2[2], CultureInfo.InvariantCulture) - 1, ref indices, ref finalVertices, ref vertexIndices, ref vertices, ref texCoords, ref normals);
+            ProcessVertex(int.Parse(point3[0], CultureInfo.InvariantCulture) - 1, int.Parse(point3[1], CultureInfo.InvariantCulture) - 1, int.Parse(point3[2], CultureInfo.InvariantCulture) - 1, ref indices, ref finalVertices, ref vertexIndices, ref vertices, ref texCoords, ref normals);
 
             line = reader.ReadLine();
         }
 
-        // The reader is disposed only on success; a parse exception leaves it open.
-        reader.Dispose();
-
-        Vertex[] verticesOut = new Vertex[vertices.Length];
-        for (int i = 0; i < vertices.Length; i++)
-        {
-            verticesOut[i] = new Vertex(vertices[i], finalTexCoords[i], finalNorms[i]);
-        }
-        return (verticesOut, indices.ToArray());
+        return (finalVertices.ToArray(), indices.ToArray());
     }
 
     /// <summary>
-    /// The emitted index is the position index itself, so the output vertex array is exactly the
-    /// position list in file order.
+    /// The emitted index is that of the vertex made for this position, texture and normal triple;
+    /// the first use of a triple appends it, so vertices come in order of first use.
     /// </summary>
-    private static void ProcessVertex(int posID, int texID, int normID, ref Queue<uint> indices, ref Vector2[] finalTexCoords, ref Vector3[] finalNorms, ref Vector2[] texCoords, ref Vector3[] norms)
+    private static void ProcessVertex(int posID, int texID, int normID, ref Queue<uint> indices, ref List<Vertex> finalVertices, ref Dictionary<(int, int, int), uint> vertexIndices, ref Vector3[] positions, ref Vector2[] texCoords, ref Vector3[] norms)
     {
-        indices.Enqueue((uint)posID);
-        // If faces reuse a position with a different normal or texture coordinate, the last face
-        // read wins; the earlier pairing is overwritten.
-        finalNorms[posID] = norms[normID];
-        finalTexCoords[posID] = texCoords[texID];
+        if (!vertexIndices.TryGetValue((posID, texID, normID), out uint index))
+        {
+            index = (uint)finalVertices.Count;
+            vertexIndices.Add((posID, texID, normID), index);
+            finalVertices.Add(new Vertex(positions[posID], texCoords[texID], norms[normID]));
+        }
+        indices.Enqueue(index);
     }
 }

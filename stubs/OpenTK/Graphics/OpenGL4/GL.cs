@@ -24,6 +24,7 @@ public static unsafe class GL
             CheckFramebufferStatus = Load("glCheckFramebufferStatus"), Clear = Load("glClear"), ClearColor = Load("glClearColor"),
             CompileShader = Load("glCompileShader"), CreateProgram = Load("glCreateProgram"), CreateShader = Load("glCreateShader"),
             CullFace = Load("glCullFace"), DebugMessageCallback = Load("glDebugMessageCallback"), DeleteBuffers = Load("glDeleteBuffers"),
+            DeleteFramebuffers = Load("glDeleteFramebuffers"),
             DeleteProgram = Load("glDeleteProgram"), DeleteShader = Load("glDeleteShader"), DeleteTextures = Load("glDeleteTextures"),
             DeleteVertexArrays = Load("glDeleteVertexArrays"), DepthFunc = Load("glDepthFunc"), DepthMask = Load("glDepthMask"),
             DetachShader = Load("glDetachShader"), Disable = Load("glDisable"), DrawBuffer = Load("glDrawBuffer"),
@@ -73,6 +74,7 @@ public static unsafe class GL
         ((delegate* unmanaged<IntPtr, IntPtr, void>)P.DebugMessageCallback)(System.Runtime.InteropServices.Marshal.GetFunctionPointerForDelegate(callback), userParam);
 
     public static void DeleteBuffer(int buffer) => ((delegate* unmanaged<int, uint*, void>)P.DeleteBuffers)(1, (uint*)&buffer);
+    public static void DeleteFramebuffer(int framebuffer) => ((delegate* unmanaged<int, uint*, void>)P.DeleteFramebuffers)(1, (uint*)&framebuffer);
     public static void DeleteProgram(int program) => ((delegate* unmanaged<uint, void>)P.DeleteProgram)((uint)program);
     public static void DeleteShader(int shader) => ((delegate* unmanaged<uint, void>)P.DeleteShader)((uint)shader);
     public static void DeleteTexture(int texture) => ((delegate* unmanaged<int, uint*, void>)P.DeleteTextures)(1, (uint*)&texture);
