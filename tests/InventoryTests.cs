@@ -215,6 +215,26 @@ public class InventoryTests
     }
 
     [Fact]
+    public void ClosingTheChestScreenThrowsTheHeldStack()
+    {
+        Game.Run(() =>
+        {
+            NewWorld();
+            var player = new PlayerEntity(Far);
+            Assert.True(BlockManager.PlaceBlock(Spot, B(BaseContent.ChestBlock), 2, player));
+            Assert.True(BlockManager.Interact(Spot, player));
+            Assert.True(UIManager.IsUIMenuOpen());
+
+            UIManager.SetHeldInfo(I(BaseContent.StickItem), 6);
+            UIManager.CloseUIMenu();
+
+            Assert.Null(UIManager.GetHeldInfo().Item1);
+            DroppedItem thrown = Assert.Single(DropsNear(Far));
+            Assert.Equal((BaseContent.StickItem, 6), (thrown.Item.Identifier, thrown.Count));
+        });
+    }
+
+    [Fact]
     public void AChestsContentsSurviveItsChunksSaveAndLoad()
     {
         Game.Run(() =>

@@ -24,9 +24,10 @@ namespace VoxelGame.UI
 
         internal void RenderQuad(Shader shader, Vector2 screenSize)
         {
-            // Rotates first, then scales the pixel size to clip space (twice the screen fraction),
-            // then maps the pixel Position to -1..1. For example, width 800 and x 400 give 0.
-            Matrix4 transform = Matrix4.CreateRotationZ(MathHelper.DegreesToRadians(Rotation)) * Matrix4.CreateScale(Size.X / screenSize.X * 2, Size.Y / screenSize.Y * 2, 1) * Matrix4.CreateTranslation(Position.X / screenSize.X * 2 - 1, Position.Y / screenSize.Y * 2 - 1, 0);
+            // Scales to the pixel size and rotates there, then scales pixels to clip space (twice
+            // the screen fraction), then maps the pixel Position to -1..1. For example, width 800
+            // and x 400 give 0.
+            Matrix4 transform = Matrix4.CreateScale(Size.X, Size.Y, 1) * Matrix4.CreateRotationZ(MathHelper.DegreesToRadians(Rotation)) * Matrix4.CreateScale(2 / screenSize.X, 2 / screenSize.Y, 1) * Matrix4.CreateTranslation(Position.X / screenSize.X * 2 - 1, Position.Y / screenSize.Y * 2 - 1, 0);
 
             shader.SetViewMatrix(Matrix4.Identity);
             shader.SetTransform(transform);

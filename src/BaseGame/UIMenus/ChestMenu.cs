@@ -27,6 +27,11 @@ public class ChestMenu : IUIMenu
         // Notifies the chest before the cursor is re-locked, so the chest learns of the close
         // whatever the input state.
         _chestEntity.OnUIClosed();
+
+        Vector3 forwardVector = _playerEntity.ForwardVector() * 8.0f;
+        forwardVector.Z = -forwardVector.Z;
+
+        UIManager.DropHeldItem(_playerEntity.Position, _playerEntity.Velocity + forwardVector);
         Engine.Input.ChangeCursorLock(true);
     }
 

@@ -74,10 +74,10 @@ public class CraftingBenchMenu : IUIMenu
             {
                 // Crafted output is launched with the player's velocity plus a forward push, Z
                 // negated as when dropping on close.
-                var forwardVector = _player.Velocity + _player.ForwardVector() * 8.0f;
+                var forwardVector = _player.ForwardVector() * 8.0f;
                 forwardVector.Z = -forwardVector.Z;
                 // The spawn point is offset by half a block on each axis from the player position.
-                recipeUIElements.Add((availableRecipes[i].CreateCraftingButtonUI(_player.Inventory, new Vector2(-1 + (i % 5), -(i / 5) + 1.2f), _player.Position + Vector3.One / 2.0f, forwardVector), availableRecipes[i]));
+                recipeUIElements.Add((availableRecipes[i].CreateCraftingButtonUI(_player.Inventory, new Vector2(-1 + (i % 5), -(i / 5) + 1.2f), _player.Position + Vector3.One / 2.0f, _player.Velocity + forwardVector), availableRecipes[i]));
             }
         }
         UIMenu mainMenu = UIManager.EndMenu();

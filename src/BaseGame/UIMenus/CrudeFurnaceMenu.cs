@@ -79,7 +79,7 @@ public class CrudeFurnaceMenu : IUIMenu
             // Heat Bar
             UIManager.AddUIElement(new ImageElement(new Vector2(0.0f, 1.125f), new Vector2(0.75f, 0.2f), 0.0f, Color4.Gray, UISprites.Get(UISpriteID.Blank)));
             // Burn progress scales the bar's height, likewise expected in 0 to 1.
-            UIManager.AddUIElement(new SliderImageElement(new Vector2(-1.25f, 1.125f), new Vector2(0.8f, 0.2f), 0.0f, Color4.Red, UISprites.Get(UISpriteID.Blank), new Vector2(1.0f, _entity.GetBurnProgress())));
+            UIManager.AddUIElement(new SliderImageElement(new Vector2(0.0f, 1.125f), new Vector2(0.8f, 0.2f), 0.0f, Color4.Red, UISprites.Get(UISpriteID.Blank), new Vector2(1.0f, _entity.GetBurnProgress())));
 
             // Result Slot
             Vector2 outPos = new Vector2(2.5f, 1.125f);

@@ -19,11 +19,11 @@ public class PlayerInventoryMenu(PlayerEntity player) : IUIMenu
 
     public override void Close()
     {
-        Vector3 velocity = _player.Velocity + _player.ForwardVector() * 8;
+        Vector3 velocity = _player.ForwardVector() * 8;
         // Z is negated before dropping, so the throw follows the sign convention DropHeldItem
         // expects rather than ForwardVector's raw direction.
         velocity.Z = -velocity.Z;
-        UIManager.DropHeldItem(_player.Position, velocity);
+        UIManager.DropHeldItem(_player.Position, _player.Velocity + velocity);
 
         // Closing gives cursor control back to the game view.
         Input.ChangeCursorLock(true);
@@ -50,12 +50,12 @@ public class PlayerInventoryMenu(PlayerEntity player) : IUIMenu
         {
             // Crafted items are thrown with the same forward velocity as the item dropped on
             // close, Z mirrored as well.
-            Vector3 velocity = _player.Velocity + _player.ForwardVector() * 8;
+            Vector3 velocity = _player.ForwardVector() * 8;
             velocity.Z = -velocity.Z;
 
             // Recipes wrap every 7 columns starting at x = -3, and each row steps down by one;
             // e.g. recipe 9 sits at (-1, 0.2).
-            recipes.Add((availableRecipes[i].CreateCraftingButtonUI(_player.Inventory, new Vector2(-3 + i % 7, -i / 7 + 1.2f), _player.Position + Vector3.One / 2, velocity), availableRecipes[i]));
+            recipes.Add((availableRecipes[i].CreateCraftingButtonUI(_player.Inventory, new Vector2(-3 + i % 7, -i / 7 + 1.2f), _player.Position + Vector3.One / 2, _player.Velocity + velocity), availableRecipes[i]));
         }
 
         var recipeMenu = UIManager.EndMenu();

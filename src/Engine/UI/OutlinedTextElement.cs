@@ -34,11 +34,11 @@ public class OutlinedTextElement : UIElement, IGenerateUIElements
         // The main text is listed last so it draws over the four outline copies.
         return new UIElement[]
         {
-            new TextElement(Position + new Vector2(OutlineWidth, OutlineWidth) * scale, 0, OutlineColor, UI.Font.DefaultFont, Text, FontSize * scale, Alignment),
-            new TextElement(Position + new Vector2(-OutlineWidth, OutlineWidth) * scale, 0, OutlineColor, UI.Font.DefaultFont, Text, FontSize * scale, Alignment),
-            new TextElement(Position + new Vector2(OutlineWidth, -OutlineWidth) * scale, 0, OutlineColor, UI.Font.DefaultFont, Text, FontSize * scale, Alignment),
-            new TextElement(Position + new Vector2(-OutlineWidth, -OutlineWidth) * scale, 0, OutlineColor, UI.Font.DefaultFont, Text, FontSize * scale, Alignment),
-            new TextElement(Position, 0, Color, UI.Font.DefaultFont, Text, FontSize * scale, Alignment)
+            new TextElement(Position + new Vector2(OutlineWidth, OutlineWidth) * scale, 0, OutlineColor, Font, Text, FontSize * scale, Alignment),
+            new TextElement(Position + new Vector2(-OutlineWidth, OutlineWidth) * scale, 0, OutlineColor, Font, Text, FontSize * scale, Alignment),
+            new TextElement(Position + new Vector2(OutlineWidth, -OutlineWidth) * scale, 0, OutlineColor, Font, Text, FontSize * scale, Alignment),
+            new TextElement(Position + new Vector2(-OutlineWidth, -OutlineWidth) * scale, 0, OutlineColor, Font, Text, FontSize * scale, Alignment),
+            new TextElement(Position, 0, Color, Font, Text, FontSize * scale, Alignment)
         };
     }
 

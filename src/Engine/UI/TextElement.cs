@@ -29,6 +29,11 @@ public class TextElement : UIElement
     protected override int Triangle_Count => _textTriangleCount;
 
     /// <summary>
+    /// Drawn at the aligned origin; Position itself stays where the element was placed.
+    /// </summary>
+    protected override Vector2 DrawPosition => CalculateAlignment();
+
+    /// <summary>
     /// Meshes are shared between every element with the same text, whatever its size or colour,
     /// because glyph geometry is in unit cells and scaled by Size.
     /// </summary>
@@ -58,6 +63,8 @@ public class TextElement : UIElement
             OpenGLGen.DeleteMesh(_existingTextMeshes[textMeshes[i]]);
             _existingTextMeshes.Remove(textMeshes[i]);
         }
+
+        _textMeshesUsedThisFrame.Clear();
     }
 
     public TextElement SetPosition(Vector2 newPosition)
@@ -271,10 +278,6 @@ public class TextElement : UIElement
         textShader.Use();
         textShader.ModifyTexture("albedo", Font.Texture.TextureId, TextureTarget.Texture2D);
         
-        // Position itself is overwritten, so calling Render twice on one element applies the
-        // alignment offset twice.
-        Position = CalculateAlignment();
-
         // The mesh is keyed on Text alone, so changing the font does not rebuild a cached mesh.
         if (!_existingTextMeshes.TryGetValue(Text, out Mesh? mesh))
         {

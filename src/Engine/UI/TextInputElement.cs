@@ -74,7 +74,7 @@ namespace VoxelGame.Engine.UI
             if (Input.KeyDown(Keys.Enter))
                 _state.IsSelected = false;
 
-            if (_state.IsSelected)
+            if (_state.IsSelected && !_isDisabled)
             {
                 string oldValue = _state.Value;
                 _state.Value += UIManager.CurrentFrameTextInput;

@@ -20,6 +20,11 @@ public class UIElement {
     /// </summary>
     protected virtual int Triangle_Count => 6;
 
+    /// <summary>
+    /// Where the quad is drawn; elements whose origin is not their centre override it.
+    /// </summary>
+    protected virtual Vector2 DrawPosition => Position;
+
     public UIElement(Vector2 position, Vector2 size, float rotation, Color4 color) {
         Position = position;
         Size = size;
@@ -28,11 +33,13 @@ public class UIElement {
     }
 
     internal void RenderQuad(Shader shader, Vector2 screenSize) {
-        // Maps pixels to normalised device coordinates, the range -1 to 1. For example, on an
-        // 800-wide screen, X = 400 maps to 0 and a width of 200 scales to 0.5.
-        var model = Matrix4.CreateRotationZ(MathHelper.DegreesToRadians(Rotation))
-                    * Matrix4.CreateScale(Size.X / screenSize.X * 2, Size.Y / screenSize.Y * 2, 1f)
-                    * Matrix4.CreateTranslation(Position.X / screenSize.X * 2 - 1, Position.Y / screenSize.Y * 2 - 1, 0f);
+        // Sizes and rotates the quad in pixels, then maps pixels to normalised device coordinates,
+        // the range -1 to 1. For example, on an 800-wide screen, X = 400 maps to 0 and a width of
+        // 200 scales to 0.5.
+        var model = Matrix4.CreateScale(Size.X, Size.Y, 1f)
+                    * Matrix4.CreateRotationZ(MathHelper.DegreesToRadians(Rotation))
+                    * Matrix4.CreateScale(2 / screenSize.X, 2 / screenSize.Y, 1f)
+                    * Matrix4.CreateTranslation(DrawPosition.X / screenSize.X * 2 - 1, DrawPosition.Y / screenSize.Y * 2 - 1, 0f);
         
         shader.SetViewProjectionMatrix(Matrix4.Identity);
         shader.SetModelTransform(model);
