@@ -103,11 +103,11 @@ namespace VoxelGame.Items
                 }
             }
 
-            BaseItem[] items2 = ShiftItemsTopLeft(items, 3);
+            BaseItem[] shiftedItems = ShiftItemsTopLeft(items, 3);
 
             for (int i = 0; i < _craftingRecipes.Count; i++)
             {
-                if (_craftingRecipes[i].IsValid(items2))
+                if (_craftingRecipes[i].IsValid(shiftedItems))
                 {
                     return new(_craftingRecipes[i].Output, _craftingRecipes[i].OutputCount);
                 }
