@@ -25,8 +25,8 @@ public class TextElement : UIElement
     public float FontSize { get; private set; }
     public TextAlignment Alignment { get; private set; }
 
-    private int _textTriangleCount;
-    protected override int Triangle_Count => _textTriangleCount;
+    private int _textIndexCount;
+    protected override int IndexCount => _textIndexCount;
 
     /// <summary>
     /// Drawn at the aligned origin; Position itself stays where the element was placed.
@@ -285,7 +285,7 @@ public class TextElement : UIElement
             _existingTextMeshes.Add(Text, mesh);
         }
         
-        _textTriangleCount = mesh.Indicies;
+        _textIndexCount = mesh.Indicies;
         
         // Marks the text as still in use so CleanupUnusedMeshes keeps its mesh.
         if(!_textMeshesUsedThisFrame.Contains(Text))

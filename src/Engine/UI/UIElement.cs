@@ -16,9 +16,9 @@ public class UIElement {
     public Color4 Color;
     
     /// <summary>
-    /// Actually an index count: 6 indices for the two quad triangles.
+    /// 6 indices for the two quad triangles.
     /// </summary>
-    protected virtual int Triangle_Count => 6;
+    protected virtual int IndexCount => 6;
 
     /// <summary>
     /// Where the quad is drawn; elements whose origin is not their centre override it.
@@ -44,7 +44,7 @@ public class UIElement {
         shader.SetViewProjectionMatrix(Matrix4.Identity);
         shader.SetModelTransform(model);
         shader.SetColor("tint", Color);
-        GL.DrawElements(PrimitiveType.Triangles, Triangle_Count, DrawElementsType.UnsignedInt, 0);
+        GL.DrawElements(PrimitiveType.Triangles, IndexCount, DrawElementsType.UnsignedInt, 0);
     }
 
     public virtual Shader? Render() => null;
