@@ -280,12 +280,12 @@ namespace VoxelGame.Engine.UI.Menus
             string saveName = ReplaceInvalidChars(_worldNameInput.Value);
             // True means the name is rejected: it is empty after cleaning, or a save with that
             // name already exists.
-            bool nameValid = string.IsNullOrEmpty(saveName) || SaveNameExists(saveName);
+            bool nameInvalid = string.IsNullOrEmpty(saveName) || SaveNameExists(saveName);
 
-            if (nameValid)
+            if (nameInvalid)
                 _newWorldValid = false;
 
-            UIManager.AddUIElement(new TextElement(new(-2.9f, 1.25f), 0f, nameValid? Color4.Red : Color4.White, Font.DefaultFont, nameValid ? string.IsNullOrEmpty(saveName)? "World name required" : "Save name already used" : "Save Name: " + saveName, 0.15f, TextElement.TextAlignment.BottomLeft));
+            UIManager.AddUIElement(new TextElement(new(-2.9f, 1.25f), 0f, nameInvalid? Color4.Red : Color4.White, Font.DefaultFont, nameInvalid ? string.IsNullOrEmpty(saveName)? "World name required" : "Save name already used" : "Save Name: " + saveName, 0.15f, TextElement.TextAlignment.BottomLeft));
 
 
             // World Size Select.
