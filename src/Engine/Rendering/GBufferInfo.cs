@@ -5,19 +5,19 @@ namespace VoxelGame.Engine.Rendering
     /// <summary>
     /// Returns information about a Deffered Render Buffer Object
     /// </summary>
-    /// <param name="fBO">The Framebuffer Object</param>
+    /// <param name="fbo">The Framebuffer Object</param>
     /// <param name="positions">The Positions Texture</param>
     /// <param name="normals">The Normals Texture</param>
     /// <param name="albedo">The Albedo Texture</param>
-    /// <param name="metallicRoughnessOcclusion">The Metallic-Roughness-Occlusion Texture</param>
+    /// <param name="occlusionRoughnessMetallic">The Occlusion-Roughness-Metallic Texture</param>
     /// <param name="depth">The Depth Texture</param>
     /// <param name="size">The size of the Deffered Buffer</param>
-    public class GBufferInfo(int fBO, int positions, int normals, int albedo, int metallicRoughnessOcclusion, int depth, Vector2i size)
+    public class GBufferInfo(int fbo, int positions, int normals, int albedo, int occlusionRoughnessMetallic, int depth, Vector2i size)
     {
         /// <summary>
         /// The OpenGL Framebuffer Object for this Deffered Buffer
         /// </summary>
-        public int FBO { get; } = fBO;
+        public int FBO { get; } = fbo;
         /// <summary>
         /// The OpenGL Texture ID for normals
         /// </summary>
@@ -33,7 +33,7 @@ namespace VoxelGame.Engine.Rendering
         /// <summary>
         /// The OpenGL Texture ID for metallic, roughness, and occlusion
         /// </summary>
-        public int OcclusionRoughnessMetallic { get; } = metallicRoughnessOcclusion;
+        public int OcclusionRoughnessMetallic { get; } = occlusionRoughnessMetallic;
         /// <summary>
         /// The OpenGL Texture ID for depth
         /// </summary>

@@ -96,9 +96,9 @@ namespace VoxelGame.Engine.Shaders
             GL.ProgramUniformMatrix4(_handle, GetUniformLocation("modelMatrix"), true, ref model);
         }
 
-        public void SetViewMatrix(Matrix4 model)
+        public void SetViewMatrix(Matrix4 viewMatrix)
         {
-            GL.ProgramUniformMatrix4(_handle, GetUniformLocation("viewMatrix"), true, ref model);
+            GL.ProgramUniformMatrix4(_handle, GetUniformLocation("viewMatrix"), true, ref viewMatrix);
         }
 
         public void SetViewProjectionMatrix(Matrix4 viewProjectionMatrix)
