@@ -141,15 +141,15 @@ public class TextElement : UIElement
             
             // Four vertices per glyph in the order top right, top left, bottom left, bottom right;
             // the two triangles 0-1-2 and 2-3-0 depend on that order.
-            uint topLeftIndex = (uint)verticies.Count;
+            uint firstVertexIndex = (uint)verticies.Count;
             
-            indicies.Add(topLeftIndex);
-            indicies.Add(topLeftIndex + 1);
-            indicies.Add(topLeftIndex + 2);
+            indicies.Add(firstVertexIndex);
+            indicies.Add(firstVertexIndex + 1);
+            indicies.Add(firstVertexIndex + 2);
             
-            indicies.Add(topLeftIndex + 2);
-            indicies.Add(topLeftIndex + 3);
-            indicies.Add(topLeftIndex);
+            indicies.Add(firstVertexIndex + 2);
+            indicies.Add(firstVertexIndex + 3);
+            indicies.Add(firstVertexIndex);
             
             (var uvTopLeft, var uvBottomRight) = Font.GetCharacterPosition(c);
             
