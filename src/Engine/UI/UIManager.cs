@@ -281,8 +281,8 @@ public static class UIManager {
         if (_buildingMenu != null) {
             _buildingMenu.AddElement(element);
         } else {
-            if (element is IGenerateUIElements element1) {
-                UIElement[]? elements = element1.GenerateElements(1f);
+            if (element is IGenerateUIElements generator) {
+                UIElement[]? elements = generator.GenerateElements(1f);
                 for (int i = 0; i < elements.Length; i++) _uiElements.Add(elements[i]);
             }
             else _uiElements.Add(element);
@@ -303,8 +303,8 @@ public static class UIManager {
         // already-offset and scaled positions.
         menu.Complete();
         foreach (var uiElement in menu.Elements) {
-            if (uiElement is IGenerateUIElements element1) {
-                UIElement[]? elements = element1.GenerateElements(menu.Scale);
+            if (uiElement is IGenerateUIElements generator) {
+                UIElement[]? elements = generator.GenerateElements(menu.Scale);
                 for (int i = 0; i < elements.Length; i++) _uiElements.Add(elements[i]);
             } else _uiElements.Add(uiElement);
         }
