@@ -35,7 +35,7 @@ public class UIMenu {
             Vector2 pos = new Vector2(element.Position.X + (bounds.X + bounds.Y) / 2, element.Position.Y + (bounds.Z + bounds.W) / 2);
             // Seeded by the element count, so each debug overlay colour stays the same from frame
             // to frame.
-            Random r = new Random((int)(Elements.Count << 2) + Elements.Count);
+            Random r = new Random((Elements.Count << 2) + Elements.Count);
             // The overlay is added after the element and is not counted in the extents.
             Elements.Add(new ImageElement(pos, size, 0, new Color4((float)r.NextDouble(), (float)r.NextDouble(), (float)r.NextDouble(), 0.5f), UISprites.Get(UISpriteID.Blank)));
         }
