@@ -83,11 +83,9 @@ public class ButtonElement : UIElement, IGenerateUIElements {
         // open or close menus in the middle of a frame.
         if (click) _onClick();
 
-        var elements = new UIElement[] {
+        return new UIElement[] {
             new ImageElement(Position, Size, 0, bgColor, _backgroundTexture),
             new TextElement(Position, 0, textColor, Font.DefaultFont, _text, _fontSize * scale, TextElement.TextAlignment.Center)
         };
-
-        return elements;
     }
 }

@@ -254,11 +254,7 @@ namespace VoxelGame.Engine.Rendering.Model
             {
                 ImageResult texture = ImageResult.FromMemory(channel.Texture.PrimaryImage.Content.Content.ToArray(), ColorComponents.RedGreenBlueAlpha);
 
-                int width = texture.Width;
-                int height = texture.Height;
-                byte[] textureData = texture.Data;
-
-                return OpenGLGen.LoadTexture(width, height, textureData, channel.Texture.Name ?? Guid.NewGuid().ToString(), "N/A", textureFiltering, true);
+                return OpenGLGen.LoadTexture(texture.Width, texture.Height, texture.Data, channel.Texture.Name ?? Guid.NewGuid().ToString(), "N/A", textureFiltering, true);
             }
             else
             {

@@ -387,7 +387,6 @@ namespace VoxelGame.Engine.UI.Menus
         {
             // Create background Selection
             UIManager.StartMenu();
-            float _ = UIManager.ScreenSize.X;
             float height = UIManager.ScreenSize.Y;
             UIManager.MenuPosition(new(0f, 0f), CenterPoint.BottomLeft);
             UIManager.AddUIElement(new ImageElement(Vector2.Zero, new(400f, UIManager.ScreenSize.Y), 0f, Color4.Gray, UISprites.Get(UISpriteID.Blank)));
