@@ -87,11 +87,11 @@ namespace VoxelGame.Engine
 
         public static Vector2 MousePosition()
         {
-            var mouseMouse = _currentMouseState?.Position ?? Vector2.Zero;
+            var position = _currentMouseState?.Position ?? Vector2.Zero;
             // Flips Y so the origin is at the bottom left, matching the orthographic projection.
             // For example, height 600 and cursor y 100 give 500.
-            mouseMouse.Y = _screenSize.Y - mouseMouse.Y;
-            return mouseMouse;
+            position.Y = _screenSize.Y - position.Y;
+            return position;
         }
 
         /// <summary>

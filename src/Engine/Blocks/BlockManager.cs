@@ -219,7 +219,7 @@ public static class BlockManager
         var defaultOrmTexturePath = "./Engine/Textures/Default-ORM.png";
         var defaultOrmTexture = OpenGLGen.LoadTexture(Path.GetFileName(defaultOrmTexturePath), defaultOrmTexturePath, TextureFiltering.Point);
         _individuallyLoadedTexture.Add(defaultOrmTexturePath, defaultOrmTexture);
-        var testORM = new string[addedAlbedoTextures.Length];
+        var ormTextures = new string[addedAlbedoTextures.Length];
         for (var i = 0; i < addedAlbedoTextures.Length; i++)
         {
             var texture = addedAlbedoTextures[i];
@@ -229,7 +229,7 @@ public static class BlockManager
 
             if (File.Exists(testingPath))
             {
-                testORM[i] = testingPath;
+                ormTextures[i] = testingPath;
                 _individuallyLoadedTexture.Add(testingPath, OpenGLGen.LoadTexture(Path.GetFileName(testingPath), testingPath, TextureFiltering.Point));
                 Console.WriteLine("Individually loaded ORM block texture: " + testingPath);
             }
@@ -237,11 +237,11 @@ public static class BlockManager
             {
                 // Blocks without their own material map reuse the default ORM texture, keeping the
                 // ORM array index-aligned with the albedo array.
-                testORM[i] = defaultOrmTexturePath;
+                ormTextures[i] = defaultOrmTexturePath;
                 _individuallyLoadedTexture.Add(testingPath, defaultOrmTexture);
             }
         }
-        AllBlockOcclusionRoughnessMetallicTextures = OpenGLGen.LoadTextureArray("Block ORM Texture Array", testORM, 16, 16);
+        AllBlockOcclusionRoughnessMetallicTextures = OpenGLGen.LoadTextureArray("Block ORM Texture Array", ormTextures, 16, 16);
         // Call all initialize methods
         foreach (var block in _blocks.Values)
         {

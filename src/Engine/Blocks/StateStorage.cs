@@ -50,13 +50,13 @@ public class StateStorage
             if (line.Length == 0) continue;
 
             var split = line.Split(':');
-            var keypair = split[1].Split('>');
-            var key = keypair[0];
-            var item2 = keypair[1];
+            var typeAndValue = split[1].Split('>');
+            var type = typeAndValue[0];
+            var value = typeAndValue[1];
 
             // Add throws if a key appears twice in the text, and also if the key already exists
             // from an earlier load into this instance.
-            _stateData.Add(split[0], (key, item2));
+            _stateData.Add(split[0], (type, value));
         }
     }
 

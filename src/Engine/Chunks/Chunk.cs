@@ -125,13 +125,13 @@ public class Chunk(Vector3i pos)
         {
             // Each run starts with a palette number; the identifier string follows only the first
             // time that number appears.
-            int hash = reader.Read7BitEncodedInt();
+            int paletteIndex = reader.Read7BitEncodedInt();
 
             Block block;
-            if (!loadingCache.TryGetValue(hash, out block))
+            if (!loadingCache.TryGetValue(paletteIndex, out block))
             {
                 block = BlockManager.GetBlockByIdentifier(new Identifier(reader.ReadString()));
-                loadingCache.Add(hash, block);
+                loadingCache.Add(paletteIndex, block);
             }
 
             // Runs are clamped to the cube, so an oversized run length cannot write past the end

@@ -220,11 +220,11 @@ public class EntityInventory
     {
         // Each non-empty stack becomes its own dropped item at the same position and velocity; the
         // slots are not cleared here.
-        foreach (var item in _inventorySlots)
+        foreach (var slot in _inventorySlots)
         {
-            if (item.Item != null && item.ItemCount > 0)
+            if (slot.Item != null && slot.ItemCount > 0)
             {
-                DroppedItem.CreateNew(item.Item, item.ItemCount, position, dropVelocity);
+                DroppedItem.CreateNew(slot.Item, slot.ItemCount, position, dropVelocity);
             }
         }
     }

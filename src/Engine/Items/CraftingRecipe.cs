@@ -74,11 +74,11 @@ public readonly struct CraftingRecipe(CraftingItem output, CraftingItem[] requir
 
             // Station icons start 0.5 below the ingredient block, which is Requirements.Length *
             // 0.4 tall.
-            Vector2 station = new(0.2f, -0.2f * ((i * 2) + 1) - 1.5f - Requirements.Length * 0.4f - descriptionHeight);
+            Vector2 stationPosition = new(0.2f, -0.2f * ((i * 2) + 1) - 1.5f - Requirements.Length * 0.4f - descriptionHeight);
             Vector2 stationSize = Vector2.One * 0.4f;
 
-            UIManager.AddUIElement(new ImageElement(station, stationSize, 0, Color4.White, UISprites.Get(UISpriteID.SlotBackground)));
-            UIManager.AddUIElement(new ImageElement(station, stationSize * 0.9f, 0, Color4.White, CraftingHelper.GetTextureForStationType(craftingStations[i].Identifier)));
+            UIManager.AddUIElement(new ImageElement(stationPosition, stationSize, 0, Color4.White, UISprites.Get(UISpriteID.SlotBackground)));
+            UIManager.AddUIElement(new ImageElement(stationPosition, stationSize * 0.9f, 0, Color4.White, CraftingHelper.GetTextureForStationType(craftingStations[i].Identifier)));
         }
 
         UIManager.AddUIElement(new OutlinedTextElement(new Vector2(0, -1.0f - Requirements.Length * 0.4f - descriptionHeight), 0, Color4.White, Color4.Black, 0.01f, Font.DefaultFont, craftableAt, 0.2f, TextElement.TextAlignment.TopLeft));
