@@ -48,22 +48,22 @@ public readonly struct CraftingRecipe(CraftingItem output, CraftingItem[] requir
         float descriptionHeight = descriptionText.CalculateUnscaledSize().Y * descriptionText.Size.Y;
         UIManager.AddUIElement(descriptionText);
 
-        string ingedrediants = "Ingrediants: \n";
+        string ingredients = "Ingrediants: \n";
         for (int i = 0; i < Requirements.Length; i++)
         {
-            string ingrediant = $"   {Requirements[i].Count}x {Requirements[i].Item.Name}";
-            ingedrediants += "\n" + ingrediant + (i + 1 < Requirements.Length ? "\n" : "");
+            string ingredient = $"   {Requirements[i].Count}x {Requirements[i].Item.Name}";
+            ingredients += "\n" + ingredient + (i + 1 < Requirements.Length ? "\n" : "");
 
             // Each ingredient row is 0.4 units tall, and icons sit at row centres: the first at
             // -1.2 - descriptionHeight, the second at -1.6 - descriptionHeight.
-            Vector2 ingrediantPosition = new(0.2f, -0.2f * ((i * 2) + 1) - 1.0f - descriptionHeight);
-            Vector2 ingrediantSize = Vector2.One * 0.4f;
+            Vector2 ingredientPosition = new(0.2f, -0.2f * ((i * 2) + 1) - 1.0f - descriptionHeight);
+            Vector2 ingredientSize = Vector2.One * 0.4f;
 
-            UIManager.AddUIElement(new ImageElement(ingrediantPosition, ingrediantSize, 0, Color4.White, UISprites.Get(UISpriteID.SlotBackground)));
-            UIManager.AddUIElement(new ImageElement(ingrediantPosition, ingrediantSize * 0.9f, 0, Color4.White, Requirements[i].Item.SlotRenderTexture));
+            UIManager.AddUIElement(new ImageElement(ingredientPosition, ingredientSize, 0, Color4.White, UISprites.Get(UISpriteID.SlotBackground)));
+            UIManager.AddUIElement(new ImageElement(ingredientPosition, ingredientSize * 0.9f, 0, Color4.White, Requirements[i].Item.SlotRenderTexture));
         }
 
-        UIManager.AddUIElement(new OutlinedTextElement(new Vector2(0, -0.5f - descriptionHeight), 0, Color4.White, Color4.Black, 0.01f, Font.DefaultFont, ingedrediants, 0.2f, TextElement.TextAlignment.TopLeft));
+        UIManager.AddUIElement(new OutlinedTextElement(new Vector2(0, -0.5f - descriptionHeight), 0, Color4.White, Color4.Black, 0.01f, Font.DefaultFont, ingredients, 0.2f, TextElement.TextAlignment.TopLeft));
 
         string craftableAt = "Craftable From: \n";
         CraftingStation[] craftingStations = [.. CraftingStations.Select(CraftingHelper.GetCraftingStation)];

@@ -52,11 +52,11 @@ namespace VoxelGame.Engine.Chunks.Generation
                     // surface.
                     for (int j = _world.Size.Y * 32 - 1; j >= 0; j--)
                     {
-                        double densitabe = GetValueOffset(i, j, k) * 0.25d;
+                        double densityOffset = GetValueOffset(i, j, k) * 0.25d;
 
                         // A cell is solid when the heightmap minus y, plus the 3D offset noise,
                         // exceeds BLOCK_THRESHOLD.
-                        if (signedHeight - j + densitabe > BLOCK_THRESHOLD)
+                        if (signedHeight - j + densityOffset > BLOCK_THRESHOLD)
                         {
                             depth++;
                         }
@@ -192,12 +192,12 @@ namespace VoxelGame.Engine.Chunks.Generation
 
         private double GetValue(double x, double z)
         {
-            double primariy = GetNoise(x, z, 0.02d, 3d, 3, 5);
+            double primary = GetNoise(x, z, 0.02d, 3d, 3, 5);
             double secondary = GetNoise(x, z, 0.035d, 4, 1.25d, 2);
             double tertiary = GetNoise(x, z, 0.12, 3, 1, 1);
             double extreme = 0;
 
-            return primariy
+            return primary
                    + (secondary * 0.5d)
                    + (tertiary * 0.25d)
                    + (extreme * 0.125);
