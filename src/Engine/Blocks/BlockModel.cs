@@ -310,8 +310,7 @@ public class CustomModel : BlockModel
             for (var i = 0; i < verts.Length; i++)
             {
                 var vert = v[i];
-                var n = vert.Normal;
-                verts[i] = new ChunkCustomVertex(vert.Position, vert.UV, ConvertNormalToIndex(n), animation);
+                verts[i] = new ChunkCustomVertex(vert.Position, vert.UV, ConvertNormalToIndex(vert.Normal), animation);
             }
 
             faces = f;

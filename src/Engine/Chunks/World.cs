@@ -377,7 +377,7 @@ public class World
             if (block.Rotatability == RotationAvailability.Cardinal)
                 rotation = (byte)(requestedRotation % 4);
             else if (block.Rotatability == RotationAvailability.Directional)
-                rotation = (byte)(((int)(requestedRotation / 4)) * 4);
+                rotation = (byte)((requestedRotation / 4) * 4);
             else if (block.Rotatability == RotationAvailability.All)
                 rotation = requestedRotation;
             else if (block.Rotatability == RotationAvailability.Vertical)
@@ -448,7 +448,7 @@ public class World
             if (block.Rotatability == RotationAvailability.Cardinal)
                 rotation = (byte)(requestedRotation % 4);
             else if (block.Rotatability == RotationAvailability.Directional)
-                rotation = (byte)(((int)(requestedRotation / 4)) * 4);
+                rotation = (byte)((requestedRotation / 4) * 4);
             else if (block.Rotatability == RotationAvailability.All)
                 rotation = requestedRotation;
             else if (block.Rotatability == RotationAvailability.Vertical)
@@ -693,7 +693,7 @@ public class World
 
                     // Directional uses rot / 4 to pick one of six facings, each set by an X then Y
                     // turn.
-                    switch ((int)(rot / 4))
+                    switch (rot / 4)
                     {
                         case 0:
                             xAngle = 0.0f;

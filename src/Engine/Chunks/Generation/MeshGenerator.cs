@@ -456,7 +456,7 @@ namespace VoxelGame.Engine.Chunks.Generation
             if (currentBlock.MeshingModel == null)
                 return true;
 
-            var isBlocking = adjacentBlock.MeshingModel?.AvailableModels[0].RenderType switch
+            return adjacentBlock.MeshingModel?.AvailableModels[0].RenderType switch
             {
                 null => false, // If it's AIR, it has no model and is not blocking.
                 BlockRenderType.NoneBlocking => false,
@@ -465,8 +465,6 @@ namespace VoxelGame.Engine.Chunks.Generation
                 BlockRenderType.TransparentSelfBlocking => currentBlock == adjacentBlock,
                 _ => throw new NotImplementedException("Block render type of '" + adjacentBlock.MeshingModel?.AvailableModels[0].RenderType + "' not implemented!")
             };
-
-            return isBlocking;
         }
     }
 }
