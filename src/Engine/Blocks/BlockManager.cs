@@ -185,7 +185,7 @@ public static class BlockManager
     {
         // Shifting by 5 gives the chunk coordinate for 32-wide chunks; arithmetic shift floors
         // negatives, so -1 maps to chunk -1, not 0.
-        var chunk = World.Instance.GetChunk(new OpenTK.Mathematics.Vector3i(position.X >> 5, position.Y >> 5, position.Z >> 5));
+        var chunk = World.Instance.GetChunk(new OpenTK.Mathematics.Vector3i(position.X >> Chunk.CHUNK_LOG_SIZE, position.Y >> Chunk.CHUNK_LOG_SIZE, position.Z >> Chunk.CHUNK_LOG_SIZE));
         return chunk == null ? null : chunk.BlockEntities.TryGetValue((ushort)Chunk.WorldToIndex(position), out var be) ? be : null;
     }
 

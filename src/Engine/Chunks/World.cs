@@ -332,7 +332,7 @@ public class World
 
         // Shifting by 5 divides by 32, the chunk edge length, giving the chunk that holds the
         // block.
-        Chunk chunk = GetChunk(new Vector3i(point.X >> 5, point.Y >> 5, point.Z >> 5));
+        Chunk chunk = GetChunk(new Vector3i(point.X >> Chunk.CHUNK_LOG_SIZE, point.Y >> Chunk.CHUNK_LOG_SIZE, point.Z >> Chunk.CHUNK_LOG_SIZE));
 
         block = chunk.Data[Chunk.WorldToIndex(point)];
 
@@ -350,7 +350,7 @@ public class World
             point.X >= Size.X * Chunk.CHUNK_SIZE || point.Y >= Size.Y * Chunk.CHUNK_SIZE || point.Z >= Size.Z * Chunk.CHUNK_SIZE)
             return;
 
-        Vector3i chunkPos = new Vector3i(point.X >> 5, point.Y >> 5, point.Z >> 5);
+        Vector3i chunkPos = new Vector3i(point.X >> Chunk.CHUNK_LOG_SIZE, point.Y >> Chunk.CHUNK_LOG_SIZE, point.Z >> Chunk.CHUNK_LOG_SIZE);
         Chunk chunk = GetChunk(chunkPos);
 
         ushort index = (ushort)Chunk.WorldToIndex(point);
@@ -429,7 +429,7 @@ public class World
             point.X >= Size.X * Chunk.CHUNK_SIZE || point.Y >= Size.Y * Chunk.CHUNK_SIZE || point.Z >= Size.Z * Chunk.CHUNK_SIZE)
             return;
 
-        Vector3i chunkPos = new Vector3i(point.X >> 5, point.Y >> 5, point.Z >> 5);
+        Vector3i chunkPos = new Vector3i(point.X >> Chunk.CHUNK_LOG_SIZE, point.Y >> Chunk.CHUNK_LOG_SIZE, point.Z >> Chunk.CHUNK_LOG_SIZE);
         Chunk chunk = GetChunk(chunkPos);
 
         ushort index = (ushort)Chunk.WorldToIndex(point);
@@ -502,25 +502,25 @@ public class World
         Block currentBlock;
 
         Vector3i finalPos = point;
-        Vector3i chunkPos = point / 32;
+        Vector3i chunkPos = point / Chunk.CHUNK_SIZE;
         for (int x = -radius + 1; x <= radius - 1; x++)
         {
             finalPos.X = point.X + x;
-            chunkPos.X = finalPos.X >> 5;
+            chunkPos.X = finalPos.X >> Chunk.CHUNK_LOG_SIZE;
             if (chunkPos.X >= Size.X || finalPos.X < 0)
                 continue;
 
             for (int y = -radius + 1; y <= radius - 1; y++)
             {
                 finalPos.Y = point.Y + y;
-                chunkPos.Y = finalPos.Y >> 5;
+                chunkPos.Y = finalPos.Y >> Chunk.CHUNK_LOG_SIZE;
                 if (chunkPos.Y >= Size.Y || finalPos.Y < 0)
                     continue;
 
                 for (int z = -radius + 1; z <= radius - 1; z++)
                 {
                     finalPos.Z = point.Z + z;
-                    chunkPos.Z = finalPos.Z >> 5;
+                    chunkPos.Z = finalPos.Z >> Chunk.CHUNK_LOG_SIZE;
                     if (chunkPos.Z >= Size.Z || finalPos.Z < 0)
                         continue;
 
@@ -530,7 +530,7 @@ public class World
 
                     // Masking with 31 gives the in-chunk coordinate; this index order is x + z *
                     // size + y * size * size.
-                    currentBlock = currentChunk.Data[(finalPos.X & 31) + (finalPos.Y & 31) * (WorldSettings.ChunkSize * WorldSettings.ChunkSize) + (finalPos.Z & 31) * WorldSettings.ChunkSize];
+                    currentBlock = currentChunk.Data[(finalPos.X & Chunk.CHUNK_SIZE_MINUS_ONE) + (finalPos.Y & Chunk.CHUNK_SIZE_MINUS_ONE) * (WorldSettings.ChunkSize * WorldSettings.ChunkSize) + (finalPos.Z & Chunk.CHUNK_SIZE_MINUS_ONE) * WorldSettings.ChunkSize];
 
                     if (search != null)
                     {
@@ -656,10 +656,10 @@ public class World
             chunk.RenderBlockEntities(timeDelta, WorldTime);
             
             if (chunk.PrimaryMesh != null)
-                Renderer.Queue(new(chunk.PrimaryMesh, _primaryChunkMaterial, Matrix4.CreateTranslation(chunk.Position * 32)));
+                Renderer.Queue(new(chunk.PrimaryMesh, _primaryChunkMaterial, Matrix4.CreateTranslation(chunk.Position * Chunk.CHUNK_SIZE)));
 
             if (chunk.CustomMesh != null)
-                Renderer.Queue(new(chunk.CustomMesh, _secondaryChunkMaterial, Matrix4.CreateTranslation(chunk.Position * 32)));
+                Renderer.Queue(new(chunk.CustomMesh, _secondaryChunkMaterial, Matrix4.CreateTranslation(chunk.Position * Chunk.CHUNK_SIZE)));
 
             foreach ((ushort blockIndex, Block block) in chunk.CustomRenderBlocks)
             {

@@ -236,7 +236,7 @@ namespace VoxelGame.Engine.Chunks.Generation
         /// <param name="chunk"></param>
         void CreateMesh(Chunk chunk, Chunk? eastChunk, Chunk? northChunk, Chunk? aboveChunk)
         {
-            for (int i = 0; i < 32768; i++)
+            for (int i = 0; i < Chunk.CHUNK_SIZE_3; i++)
             {
                 // Index layout is x + z*32 + y*1024, so x is bits 0-4, z bits 5-9 and y bits
                 // 10-14. For example, i = 1057 gives x=1, z=1, y=1.

@@ -37,12 +37,12 @@ namespace VoxelGame.Engine.Chunks.Generation
         public void Generate()
         {
             // Holds one ushort per block in the world; 32768 is 32³ blocks per chunk.
-            Span<ushort> depthMapStorage = new ushort[_world.Size.X * _world.Size.Y * _world.Size.Z * 32768];
+            Span<ushort> depthMapStorage = new ushort[_world.Size.X * _world.Size.Y * _world.Size.Z * Chunk.CHUNK_SIZE_3];
 
             // First local Y scope to Y chunk level to keep fast memory access locality when filling out.
-            for (int i = 0; i < _world.Size.X * 32; i++)
+            for (int i = 0; i < _world.Size.X * Chunk.CHUNK_SIZE; i++)
             {
-                for (int k = 0; k < _world.Size.Z * 32; k++)
+                for (int k = 0; k < _world.Size.Z * Chunk.CHUNK_SIZE; k++)
                 {
                     // The +32 lifts the base surface height above the bottom of the world.
                     double signedHeight = GetValue(i, k) + 32;
@@ -50,7 +50,7 @@ namespace VoxelGame.Engine.Chunks.Generation
                     // Scans from the top down, so depth counts the consecutive solid cells above
                     // and including the current one. That count is the distance below the local
                     // surface.
-                    for (int j = _world.Size.Y * 32 - 1; j >= 0; j--)
+                    for (int j = _world.Size.Y * Chunk.CHUNK_SIZE - 1; j >= 0; j--)
                     {
                         double densityOffset = GetValueOffset(i, j, k) * 0.25d;
 
@@ -69,8 +69,8 @@ namespace VoxelGame.Engine.Chunks.Generation
                         // The layout is X fastest, then Y, then Z. The read below must use the
                         // same formula.
                         depthMapStorage[i +
-                            j * _world.Size.X * 32 +
-                            k * _world.Size.X * 32 * _world.Size.Y * 32] = depth;
+                            j * _world.Size.X * Chunk.CHUNK_SIZE +
+                            k * _world.Size.X * Chunk.CHUNK_SIZE * _world.Size.Y * Chunk.CHUNK_SIZE] = depth;
                     }
                 }
             }
@@ -83,16 +83,16 @@ namespace VoxelGame.Engine.Chunks.Generation
             Block dandelion = BlockManager.GetBlockByIdentifier(BaseContent.DandelionBlock);
 
             Chunk chunk = null;
-            for (int i = 0; i < _world.Size.X * 32; i++)
+            for (int i = 0; i < _world.Size.X * Chunk.CHUNK_SIZE; i++)
             {
-                for (int k = 0; k < _world.Size.Z * 32; k++)
+                for (int k = 0; k < _world.Size.Z * Chunk.CHUNK_SIZE; k++)
                 {
                     Block replacement = stoneBlock;
                     int treeHeight = -1; // -1 := no trees exist.
-                    for (int j = 0; j < _world.Size.Y * 32; j++)
+                    for (int j = 0; j < _world.Size.Y * Chunk.CHUNK_SIZE; j++)
                     {
-                        Vector3i chunkPosition = new Vector3i(i, j, k) / 32;
-                        Vector3i localPosition = new Vector3i(i % 32, j % 32, k % 32);
+                        Vector3i chunkPosition = new Vector3i(i, j, k) / Chunk.CHUNK_SIZE;
+                        Vector3i localPosition = new Vector3i(i % Chunk.CHUNK_SIZE, j % Chunk.CHUNK_SIZE, k % Chunk.CHUNK_SIZE);
 
                         // The chunk is cached across the column so it is only looked up again when
                         // crossing a chunk boundary. Data is written directly below, so the chunk is
@@ -104,8 +104,8 @@ namespace VoxelGame.Engine.Chunks.Generation
                         }
 
                         ushort depth = depthMapStorage[i +
-                            j * _world.Size.X * 32 +
-                            k * _world.Size.X * 32 * _world.Size.Y * 32];
+                            j * _world.Size.X * Chunk.CHUNK_SIZE +
+                            k * _world.Size.X * Chunk.CHUNK_SIZE * _world.Size.Y * Chunk.CHUNK_SIZE];
                         // In an air cell directly above grass, the outcome is 70% air, 26% grass
                         // blades and 4% dandelion.
                         if (depth == 0)
@@ -164,14 +164,14 @@ namespace VoxelGame.Engine.Chunks.Generation
                         // The chunk layout is X + Z*32 + Y*1024, which differs from the depth map
                         // order.
                         chunk.Data[localPosition.X +
-                            localPosition.Z * 32 +
-                            localPosition.Y * 1024] = replacement;
+                            localPosition.Z * Chunk.CHUNK_SIZE +
+                            localPosition.Y * Chunk.CHUNK_SIZE_2] = replacement;
                     }
 
                     // A column still open at the world's top is kept the same way.
                     if (treeHeight >= 4)
                     {
-                        PotentialTrees.Add((new Vector3i(i, _world.Size.Y * 32 - treeHeight, k), treeHeight));
+                        PotentialTrees.Add((new Vector3i(i, _world.Size.Y * Chunk.CHUNK_SIZE - treeHeight, k), treeHeight));
                     }
                 }
             }
