@@ -115,7 +115,7 @@ public static class BlockManager
             newBlock.OnPlayerPlaced(player, position);
         }
 
-        World.Instance.EmitBlockEvent("base:placed", position, newBlock);
+        World.Instance.EmitBlockEvent(BaseGameEvents.BlockPlaced, position, newBlock);
 
         return true;
     }
@@ -153,7 +153,7 @@ public static class BlockManager
         World.Instance.UpdateBlock(position, defaultBlock, 0);
 
         // The event carries the removed block, not the default block that now fills the cell.
-        World.Instance.EmitBlockEvent("base:destroyed", position, currentBlock);
+        World.Instance.EmitBlockEvent(BaseGameEvents.BlockDestroyed, position, currentBlock);
 
         return true;
     }
@@ -167,7 +167,7 @@ public static class BlockManager
         World.Instance.UpdateBlock(position, newBlock, requestedRotation);
         newBlock.OnExternalPlaced(position);
 
-        World.Instance.EmitBlockEvent("base:updated", position, newBlock);
+        World.Instance.EmitBlockEvent(BaseGameEvents.BlockUpdated, position, newBlock);
         return true;
     }
 
