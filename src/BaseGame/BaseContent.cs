@@ -127,7 +127,7 @@ public class BaseContent : IContentProvider
             // halving never truncates. The height of 106 is fixed and does not depend on terrain,
             // so the player may start above or inside ground.
             EntityManager.RegisterEntity(
-                new PlayerEntity(new Vector3(world.Size.X * 32 / 2, 106, world.Size.Z * 32 / 2)));
+                new PlayerEntity(new Vector3(world.Size.X * Chunk.CHUNK_SIZE / 2, 106, world.Size.Z * Chunk.CHUNK_SIZE / 2)));
         };
         
         MechanicalEnergySystem.Initialize();

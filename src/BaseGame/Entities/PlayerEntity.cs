@@ -522,7 +522,7 @@ namespace VoxelGame.BaseGame.Entities
             // top. World size is multiplied by 32 per unit, so a size of 8 puts the player at 128.
             if (Position.Y < -5)
             {
-                Position = new Vector3(World.Instance.Size.X * 32 / 2, World.Instance.Size.Y * 32, World.Instance.Size.Z * 32 / 2);
+                Position = new Vector3(World.Instance.Size.X * Chunk.CHUNK_SIZE / 2, World.Instance.Size.Y * Chunk.CHUNK_SIZE, World.Instance.Size.Z * Chunk.CHUNK_SIZE / 2);
             }
 
             bool canMoveCamera = Input.GetCursorState() == OpenTK.Windowing.Common.CursorState.Grabbed;
