@@ -556,10 +556,10 @@ namespace VoxelGame.BaseGame.Entities
 
             if (isGrounded)
             {
-                cornersHit[0] = World.Instance.PhysicsEngine.Raycast(Position + new Vector3(Collider.Max.X, Collider.Min.Y, Collider.Max.Z), -Vector3.UnitY, MOUSE_SENSITIVITY, PhysicsInteraction.InteractableCollidable, out boxHits[0]);
-                cornersHit[1] = World.Instance.PhysicsEngine.Raycast(Position + new Vector3(Collider.Min.X, Collider.Min.Y, Collider.Max.Z), -Vector3.UnitY, MOUSE_SENSITIVITY, PhysicsInteraction.InteractableCollidable, out boxHits[1]);
-                cornersHit[2] = World.Instance.PhysicsEngine.Raycast(Position + new Vector3(Collider.Max.X, Collider.Min.Y, Collider.Min.Z), -Vector3.UnitY, MOUSE_SENSITIVITY, PhysicsInteraction.InteractableCollidable, out boxHits[2]);
-                cornersHit[3] = World.Instance.PhysicsEngine.Raycast(Position + new Vector3(Collider.Min.X, Collider.Min.Y, Collider.Min.Z), -Vector3.UnitY, MOUSE_SENSITIVITY, PhysicsInteraction.InteractableCollidable, out boxHits[3]);
+                cornersHit[0] = World.Instance.PhysicsEngine.Raycast(Position + new Vector3(Collider.Max.X, Collider.Min.Y, Collider.Max.Z), -Vector3.UnitY, 0.1f, PhysicsInteraction.InteractableCollidable, out boxHits[0]);
+                cornersHit[1] = World.Instance.PhysicsEngine.Raycast(Position + new Vector3(Collider.Min.X, Collider.Min.Y, Collider.Max.Z), -Vector3.UnitY, 0.1f, PhysicsInteraction.InteractableCollidable, out boxHits[1]);
+                cornersHit[2] = World.Instance.PhysicsEngine.Raycast(Position + new Vector3(Collider.Max.X, Collider.Min.Y, Collider.Min.Z), -Vector3.UnitY, 0.1f, PhysicsInteraction.InteractableCollidable, out boxHits[2]);
+                cornersHit[3] = World.Instance.PhysicsEngine.Raycast(Position + new Vector3(Collider.Min.X, Collider.Min.Y, Collider.Min.Z), -Vector3.UnitY, 0.1f, PhysicsInteraction.InteractableCollidable, out boxHits[3]);
 
                 // anyCorner is true when at least one bottom corner has nothing directly beneath
                 // it.
