@@ -368,7 +368,7 @@ namespace VoxelGame.BaseGame.Entities
 
             if (UIManager.UIShown && BaseContent.BlockHighlightMesh != null && BaseContent.BlockHighlightMaterial != null)
             {
-                Renderer.Queue(new RenderInfo(BaseContent.BlockHighlightMesh, BaseContent.BlockHighlightMaterial, Matrix4.CreateScale(rayHit.HitFaceScale * _renderHighlightScaling) * Matrix4.CreateRotationY((float)MathHelper.DegreesToRadians(boxHit1.Y)) * Matrix4.CreateRotationX((float)MathHelper.DegreesToRadians(boxHit1.X)) * Matrix4.CreateTranslation((Vector3)rayHit.BlockPosition + rayHit.HitFaceOffset)));
+                Renderer.Queue(new RenderInfo(BaseContent.BlockHighlightMesh, BaseContent.BlockHighlightMaterial, Matrix4.CreateScale(rayHit.HitFaceScale * _renderHighlightScaling) * Matrix4.CreateRotationY(MathHelper.DegreesToRadians(boxHit1.Y)) * Matrix4.CreateRotationX(MathHelper.DegreesToRadians(boxHit1.X)) * Matrix4.CreateTranslation((Vector3)rayHit.BlockPosition + rayHit.HitFaceOffset)));
             }
 
             if (_autoPlaceBreakCooldown > 0)
@@ -513,7 +513,7 @@ namespace VoxelGame.BaseGame.Entities
 
             // Yaw 0 and pitch 0 give (0, 0, 1). Positive pitch gives a negative Y, so positive
             // pitch looks down.
-            return new Vector3((float)MathHelper.Sin((double)eulers.Y) * (float)MathHelper.Cos(eulers.X), -(float)MathHelper.Sin((double)eulers.X), (float)MathHelper.Cos((double)eulers.Y) * (float)MathHelper.Cos(eulers.X));
+            return new Vector3((float)MathHelper.Sin(eulers.Y) * (float)MathHelper.Cos(eulers.X), -(float)MathHelper.Sin(eulers.X), (float)MathHelper.Cos(eulers.Y) * (float)MathHelper.Cos(eulers.X));
         }
 
         private void HandleMovementAndCamera(float timeDelta)
@@ -594,7 +594,7 @@ namespace VoxelGame.BaseGame.Entities
             // the ground versus 3.5 in the air makes air steering much weaker. A frame closes at
             // most the whole gap, so slow frames do not overshoot and swing ever wider.
             var velocityGoal = (forwardVector2 - new Vector3(Velocity.X, 0, Velocity.Z)) * velocity2;
-            Velocity.Xz += velocityGoal.Xz * MathF.Min((float)timeDelta, 1 / velocity2);
+            Velocity.Xz += velocityGoal.Xz * MathF.Min(timeDelta, 1 / velocity2);
 
             if (isJumping && isGrounded)
             {

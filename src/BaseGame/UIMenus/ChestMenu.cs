@@ -59,7 +59,7 @@ public class ChestMenu : IUIMenu
                 int y = i / (_chestEntity.Inventory.TotalSlots / 3);
                 int x = i % (_chestEntity.Inventory.TotalSlots / 3);
                 // Subtracting 4 and 1 centres a 9-by-3 grid on the menu origin.
-                Vector2 pos = new Vector2((float)(x - 4), (float)(y - 1));
+                Vector2 pos = new Vector2(x - 4, y - 1);
                 var slotElement = new ImageElement(pos, Vector2.One, 0.0f, Color4.White, UISprites.Get(UISpriteID.SlotBackground));
                 UIManager.AddUIElement(slotElement);
                 Engine.Entities.EntityInventory.Slot slot = _chestEntity.Inventory.GetSlot(i);

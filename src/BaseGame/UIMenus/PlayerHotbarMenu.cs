@@ -63,11 +63,11 @@ public class PlayerHotbarMenu
         {
             // Slot i's centre is half screen width + i × 90 − 400 + 40, so slot 0 sits 360 left of
             // centre.
-            UIManager.AddUIElement(new ImageElement(new Vector2(UIManager.ScreenSize.X / 2 + i * slotSizeWithSpacing - menuSize / 2 + slotSize / 2, 100), Vector2.One * (float)slotSizeWithSpacing, 0.0f, new Color4(1.0f, 1.0f, 1.0f, opacity), UISprites.Get(UISpriteID.SlotBackground)));
+            UIManager.AddUIElement(new ImageElement(new Vector2(UIManager.ScreenSize.X / 2 + i * slotSizeWithSpacing - menuSize / 2 + slotSize / 2, 100), Vector2.One * slotSizeWithSpacing, 0.0f, new Color4(1.0f, 1.0f, 1.0f, opacity), UISprites.Get(UISpriteID.SlotBackground)));
         }
 
         // Selected slot
-        UIManager.AddUIElement(new ImageElement(new Vector2(UIManager.ScreenSize.X / 2 + SelectedSlot * slotSizeWithSpacing - menuSize / 2 + slotSize / 2, 100), Vector2.One * (float)slotSizeWithSpacing, 0.0f, new Color4(1.0f, 1.0f, 1.0f, 1.0f * opacity), UISprites.Get(UISpriteID.SlotHighlight)));
+        UIManager.AddUIElement(new ImageElement(new Vector2(UIManager.ScreenSize.X / 2 + SelectedSlot * slotSizeWithSpacing - menuSize / 2 + slotSize / 2, 100), Vector2.One * slotSizeWithSpacing, 0.0f, new Color4(1.0f, 1.0f, 1.0f, 1.0f * opacity), UISprites.Get(UISpriteID.SlotHighlight)));
 
         // Items
         for (int i = 0; i < 9; i++)
@@ -80,7 +80,7 @@ public class PlayerHotbarMenu
                 itemImage.Color.A *= opacity;
                 // Items are drawn from the slot's right edge and 40 below the bar's y of 100;
                 // RenderSlot is expected to offset from there.
-                Engine.Entities.EntityInventory.RenderSlot(new Vector2(UIManager.ScreenSize.X / 2 + i * slotSizeWithSpacing - menuSize / 2 + slotSize, (float)(100 - slotSizeWithSpacing / 2 + slotSpacing / 2)), new Vector2((float)slotSize, (float)slotSize), itemImage, _inventory.GetSlot(i).ItemCount);
+                Engine.Entities.EntityInventory.RenderSlot(new Vector2(UIManager.ScreenSize.X / 2 + i * slotSizeWithSpacing - menuSize / 2 + slotSize, 100 - slotSizeWithSpacing / 2 + slotSpacing / 2), new Vector2(slotSize, slotSize), itemImage, _inventory.GetSlot(i).ItemCount);
             }
         }
     }
