@@ -284,7 +284,7 @@ namespace VoxelGame.BaseGame.Entities
                 return;
             }
 
-            var boxHit1 = Vector3.Zero;
+            var highlightRotation = Vector3.Zero;
             byte rotation = 0;
 
             Vector3 forwardVector = ForwardVector();
@@ -318,27 +318,27 @@ namespace VoxelGame.BaseGame.Entities
             // quadrant 0..3 is added below. That gives 24 distinct rotation values.
             if (rayHit.Normal == Vector3i.UnitX)
             {
-                boxHit1 = new Vector3(0, 90, 0);
+                highlightRotation = new Vector3(0, 90, 0);
                 rotation = 12;
             }
             else if (rayHit.Normal == -Vector3i.UnitX)
             {
-                boxHit1 = new Vector3(0, -90, 0);
+                highlightRotation = new Vector3(0, -90, 0);
                 rotation = 8;
             }
             else if (rayHit.Normal == Vector3i.UnitY)
             {
-                boxHit1 = new Vector3(-90, 0, 0);
+                highlightRotation = new Vector3(-90, 0, 0);
                 rotation = 0;
             }
             else if (rayHit.Normal == -Vector3i.UnitY)
             {
-                boxHit1 = new Vector3(90, 0, 0);
+                highlightRotation = new Vector3(90, 0, 0);
                 rotation = 4;
             }
             else if (rayHit.Normal == -Vector3i.UnitZ)
             {
-                boxHit1 = new Vector3(0, 180, 0);
+                highlightRotation = new Vector3(0, 180, 0);
                 rotation = 16;
             }
             else if (rayHit.Normal == Vector3i.UnitZ)
@@ -368,7 +368,7 @@ namespace VoxelGame.BaseGame.Entities
 
             if (UIManager.UIShown && BaseContent.BlockHighlightMesh != null && BaseContent.BlockHighlightMaterial != null)
             {
-                Renderer.Queue(new RenderInfo(BaseContent.BlockHighlightMesh, BaseContent.BlockHighlightMaterial, Matrix4.CreateScale(rayHit.HitFaceScale * _renderHighlightScaling) * Matrix4.CreateRotationY(MathHelper.DegreesToRadians(boxHit1.Y)) * Matrix4.CreateRotationX(MathHelper.DegreesToRadians(boxHit1.X)) * Matrix4.CreateTranslation((Vector3)rayHit.BlockPosition + rayHit.HitFaceOffset)));
+                Renderer.Queue(new RenderInfo(BaseContent.BlockHighlightMesh, BaseContent.BlockHighlightMaterial, Matrix4.CreateScale(rayHit.HitFaceScale * _renderHighlightScaling) * Matrix4.CreateRotationY(MathHelper.DegreesToRadians(highlightRotation.Y)) * Matrix4.CreateRotationX(MathHelper.DegreesToRadians(highlightRotation.X)) * Matrix4.CreateTranslation((Vector3)rayHit.BlockPosition + rayHit.HitFaceOffset)));
             }
 
             if (_autoPlaceBreakCooldown > 0)
@@ -398,21 +398,21 @@ namespace VoxelGame.BaseGame.Entities
 
             if (Input.Mouse(OpenTK.Windowing.GraphicsLibraryFramework.MouseButton.Left))
             {
-                var break1 = rayHit.Block.GetBreakDurability(rayHit.BlockPosition, toolType);
+                var breakDurability = rayHit.Block.GetBreakDurability(rayHit.BlockPosition, toolType);
                 // A durability of zero means instant break: the progress is set to 1, so the block
                 // breaks in this same frame.
-                if (break1 == 0)
+                if (breakDurability == 0)
                 {
                     _breakingProgress = 1;
                 }
 
                 // The item's speed multiplier applies only when the block accepts the held tool
                 // type. An empty hand uses 1.
-                var hardnessMultiplier = rayHit.Block.IsEffectiveTool(rayHit.BlockPosition, toolType) ? (inHand?.EffectiveToolSpeedMultiplier ?? 1) : 1;
+                var speedMultiplier = rayHit.Block.IsEffectiveTool(rayHit.BlockPosition, toolType) ? (inHand?.EffectiveToolSpeedMultiplier ?? 1) : 1;
 
-                // break1 is the time to break at multiplier 1. For example, a durability of 2 with
+                // breakDurability is the time to break at multiplier 1. For example, a durability of 2 with
                 // a multiplier of 4 breaks after 0.5 seconds of holding.
-                _breakingProgress += timeDelta / break1 * hardnessMultiplier;
+                _breakingProgress += timeDelta / breakDurability * speedMultiplier;
                 _timeBreaking += timeDelta;
 
                 if (_breakingProgress >= 1)
@@ -434,8 +434,8 @@ namespace VoxelGame.BaseGame.Entities
                 bool canPlaceHere = true;
                 if (blockToPlace is IBlockConstruct placeConstruct)
                 {
-                    Vector3i[] positions2 = placeConstruct.GetUsedPositions(rayHit.BlockPosition + rayHit.Normal, rotation);
-                    foreach (Vector3i position in positions2)
+                    Vector3i[] usedPositions = placeConstruct.GetUsedPositions(rayHit.BlockPosition + rayHit.Normal, rotation);
+                    foreach (Vector3i position in usedPositions)
                     {
                         // Every cell the construct would use must be readable and hold the default
                         // block. Any cell that can't be read blocks placement.
@@ -470,8 +470,8 @@ namespace VoxelGame.BaseGame.Entities
                             bool canPlaceHere = true;
                             if (blockToPlace is IBlockConstruct placeConstruct)
                             {
-                                Vector3i[] positions2 = placeConstruct.GetUsedPositions(rayHit.BlockPosition + rayHit.Normal, rotation);
-                                foreach (Vector3i position in positions2)
+                                Vector3i[] usedPositions = placeConstruct.GetUsedPositions(rayHit.BlockPosition + rayHit.Normal, rotation);
+                                foreach (Vector3i position in usedPositions)
                                 {
                                     if (!World.Instance.GetBlock(position, out Block? block) || block != BlockManager.GetDefaultBlock())
                                     {
@@ -588,13 +588,13 @@ namespace VoxelGame.BaseGame.Entities
             inputDirection = Quaternion.FromEulerAngles(0, MathHelper.DegreesToRadians(-CameraRotation.Y), 0) * inputDirection;
             // Only XZ is normalized, so diagonal input is no faster than straight input.
             inputDirection.Xz = inputDirection.Xz.Length > 0 ? inputDirection.Xz.Normalized() : Vector2.Zero;
-            var forwardVector2 = inputDirection * MOVEMENT_SPEED * (isCrouching ? MOVEMENT_CROUCH_MULTIPLIER : isSprinting ? MOVEMENT_SPRINT_MULTIPLIER : 1);
-            var velocity2 = isGrounded ? GROUND_CONTROL : AIR_CONTROL;
+            var targetVelocity = inputDirection * MOVEMENT_SPEED * (isCrouching ? MOVEMENT_CROUCH_MULTIPLIER : isSprinting ? MOVEMENT_SPRINT_MULTIPLIER : 1);
+            var controlFactor = isGrounded ? GROUND_CONTROL : AIR_CONTROL;
             // The velocity closes the gap to the target speed proportionally. A factor of 15 on
             // the ground versus 3.5 in the air makes air steering much weaker. A frame closes at
             // most the whole gap, so slow frames do not overshoot and swing ever wider.
-            var velocityGoal = (forwardVector2 - new Vector3(Velocity.X, 0, Velocity.Z)) * velocity2;
-            Velocity.Xz += velocityGoal.Xz * MathF.Min(timeDelta, 1 / velocity2);
+            var velocityGoal = (targetVelocity - new Vector3(Velocity.X, 0, Velocity.Z)) * controlFactor;
+            Velocity.Xz += velocityGoal.Xz * MathF.Min(timeDelta, 1 / controlFactor);
 
             if (isJumping && isGrounded)
             {
@@ -606,10 +606,10 @@ namespace VoxelGame.BaseGame.Entities
             if (isGrounded && isCrouching && anyCorner)
             {
                 // This counts corners that do have a block under them.
-                var countInvalid = cornersHit.Where(value => value).Count();
+                var cornersHitCount = cornersHit.Where(value => value).Count();
 
                 // End of a wall most likely.
-                if (countInvalid == 1)
+                if (cornersHitCount == 1)
                 {
                     if (cornersHit[0])
                     {
@@ -669,7 +669,7 @@ namespace VoxelGame.BaseGame.Entities
                         }
                     }
                 }
-                else if (countInvalid == 2)
+                else if (cornersHitCount == 2)
                 {
                     // Diagonal pairs (0 with 3, 1 with 2) match none of the branches below, so no
                     // clamping happens for them.
