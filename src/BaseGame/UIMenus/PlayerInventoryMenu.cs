@@ -121,12 +121,12 @@ public class PlayerInventoryMenu(PlayerEntity player) : IUIMenu
 
             // Row 0 is nudged down by 0.15 to set it slightly apart from the other rows.
             Vector2 slotPosition = new(column, row + (row == 0 ? -0.15f : 0));
-            var background2 = new ImageElement(slotPosition, Vector2.One, 0, Color4.White, UISprites.Get(UISpriteID.SlotBackground));
+            var slotBackground = new ImageElement(slotPosition, Vector2.One, 0, Color4.White, UISprites.Get(UISpriteID.SlotBackground));
 
-            UIManager.AddUIElement(background2);
+            UIManager.AddUIElement(slotBackground);
 
             EntityInventory.Slot clickedSlot = player.Inventory.GetSlot(i);
-            UIManager.AddInteractableSlot(clickedSlot, background2);
+            UIManager.AddInteractableSlot(clickedSlot, slotBackground);
             clickedSlot.GenerateUI(slotPosition, 1);
         }
 

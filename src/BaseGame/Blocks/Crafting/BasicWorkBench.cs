@@ -128,14 +128,14 @@ namespace VoxelGame.BaseGame.Blocks.Crafting
                     break;
             }
 
-            var rotation3 = new Vector2(yRot, 0);
+            var modelRotation = new Vector2(yRot, 0);
 
             // Scaling by 0.99 keeps the ghost inside the block bounds; the half-unit drop and the
             // later plus one put the model's base on the block floor.
             var transform = Matrix4.CreateScale(.99f) * Matrix4.CreateTranslation(0, -0.5f, 0f) *
                             Matrix4.CreateRotationX(MathHelper.DegreesToRadians(0)) *
-                            Matrix4.CreateRotationY(MathHelper.DegreesToRadians(rotation3.X)) *
-                            Matrix4.CreateRotationZ(MathHelper.DegreesToRadians(rotation3.Y)) *
+                            Matrix4.CreateRotationY(MathHelper.DegreesToRadians(modelRotation.X)) *
+                            Matrix4.CreateRotationZ(MathHelper.DegreesToRadians(modelRotation.Y)) *
                             Matrix4.CreateTranslation(position.X + .5f, position.Y + 1, position.Z + .5f);
 
             GeneralModel?.QueueRenderables(transform, new Material("Construct Ghost", Renderer.StandardShader, UISprites.Get(buildable ? UISpriteID.ConstructValid : UISpriteID.ConstructInvalid), UISprites.Get(UISpriteID.Blank), null, 0f, 1f));

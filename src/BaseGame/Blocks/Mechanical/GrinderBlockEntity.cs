@@ -255,9 +255,9 @@ public class GrinderBlockEntity : BlockEntityConstruct, IContainerBlockEntity, I
     #region IRenderingBlockEntity
     public void Render(double timeDelta, double globalTime)
     {
-        EntityInventory.Slot slot1 = Inventory.GetSlot(0);
+        EntityInventory.Slot grindingSlot = Inventory.GetSlot(0);
 
-        EntityInventory.Slot slot2 = Inventory.GetSlot(1);
+        EntityInventory.Slot outputSlot = Inventory.GetSlot(1);
 
         float y = 0;
 
@@ -279,19 +279,19 @@ public class GrinderBlockEntity : BlockEntityConstruct, IContainerBlockEntity, I
 
         // The output item is drawn one unit toward local -Z and the input one unit toward +Z,
         // before the same yaw as the block is applied, at 0.9 above the origin cell's floor.
-        if (slot2.Item is not null && slot2.ItemCount > 0)
-            slot2.Item.WorldModel?.QueueRenderables(
-                Matrix4.CreateTranslation(slot2.Item.WorldOffset) *
-                Matrix4.CreateScale(slot2.Item.RenderScale) *
+        if (outputSlot.Item is not null && outputSlot.ItemCount > 0)
+            outputSlot.Item.WorldModel?.QueueRenderables(
+                Matrix4.CreateTranslation(outputSlot.Item.WorldOffset) *
+                Matrix4.CreateScale(outputSlot.Item.RenderScale) *
                 Matrix4.CreateTranslation(new Vector3(0, 0, 0 - 1)) *
                 Matrix4.CreateRotationY(MathHelper.DegreesToRadians(y)) *
                 Matrix4.CreateTranslation(BlockPosition.ToVector3() + new Vector3(0.5f, 0.9f, 0.5f)),
                 null);
 
-        if (slot1.Item is not null && slot1.ItemCount > 0)
-            slot1.Item.WorldModel?.QueueRenderables(
-                Matrix4.CreateTranslation(slot1.Item.WorldOffset) *
-                Matrix4.CreateScale(slot1.Item.RenderScale) *
+        if (grindingSlot.Item is not null && grindingSlot.ItemCount > 0)
+            grindingSlot.Item.WorldModel?.QueueRenderables(
+                Matrix4.CreateTranslation(grindingSlot.Item.WorldOffset) *
+                Matrix4.CreateScale(grindingSlot.Item.RenderScale) *
                 Matrix4.CreateTranslation(new Vector3(0, 0, 0 + 1)) *
                 Matrix4.CreateRotationY(MathHelper.DegreesToRadians(y)) *
                 Matrix4.CreateTranslation(BlockPosition.ToVector3() + new Vector3(0.5f, 0.9f, 0.5f)), 

@@ -59,8 +59,8 @@ namespace VoxelGame.BaseGame.Blocks.Misc {
             MeshModel model = GLTFLoader.GetOrLoadModel("./BaseGame/Blocks/Models/Chest.glb").CopyWithNewMaterialTextures(new Dictionary<string, Material>());
             // Eases the lid between 0 and 45 degrees about Z.
             model.Children[1].DefaultTransform = Matrix4.CreateRotationZ(MathHelper.DegreesToRadians(EaseInOutCubic(_animationProgress) * 45)) * model.Children[1].DefaultTransform;
-            Matrix4 tfl = Matrix4.CreateRotationY(MathHelper.DegreesToRadians(rotationY)) * Matrix4.CreateTranslation((Vector3) BlockPosition + Vector3.One / 2);
-            model.QueueRenderables(tfl, null);
+            Matrix4 transform = Matrix4.CreateRotationY(MathHelper.DegreesToRadians(rotationY)) * Matrix4.CreateTranslation((Vector3) BlockPosition + Vector3.One / 2);
+            model.QueueRenderables(transform, null);
 
             // items
             if (_animationProgress > 0f) {
