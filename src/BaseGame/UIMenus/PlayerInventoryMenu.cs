@@ -68,7 +68,7 @@ public class PlayerInventoryMenu(PlayerEntity player) : IUIMenu
         var hoverInfo = UIManager.GetHoveredSlot();
         var slot = hoverInfo.Slot;
         var slotElement = hoverInfo.UI;
-        var heldInfo = UIManager.GetHeldInfo();
+        UIManager.GetHeldInfo();
 
         if (slot is not null && slotElement is not null)
         {
