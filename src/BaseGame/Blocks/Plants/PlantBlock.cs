@@ -51,7 +51,7 @@ namespace VoxelGame.BaseGame.Blocks.Plants {
         public override void OnNearbyUpdate(Vector3i position, Block trigger, Vector3i triggerOffset, string? triggeredEvent) {
             // When the block directly below reports it was destroyed, the plant breaks at once
             // without checking what replaced it.
-            if (triggerOffset == -Vector3i.UnitY && triggeredEvent == "base:destroyed") {
+            if (triggerOffset == -Vector3i.UnitY && triggeredEvent == BaseGameEvents.BlockDestroyed) {
                 BlockManager.BreakBlock(position, ToolType.None, Hardness.None, null);
                 return;
             }
