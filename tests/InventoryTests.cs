@@ -8,7 +8,7 @@ using VoxelGame.Engine.Entities;
 namespace VoxelGame.Tests;
 
 /// <summary>
-/// Jobs 17-20: the inventory screen, crafting at "Self", the Basic Workbench and the chest. The
+/// The inventory screen, crafting at "Self", the Basic Workbench and the chest. The
 /// blocks go in the air above the terrain, so the generated world does not matter.
 /// </summary>
 public class InventoryTests

@@ -4,7 +4,7 @@ using VoxelGame.Engine.Physics;
 namespace VoxelGame.Tests;
 
 /// <summary>
-/// Jobs 9-16: a player moving, breaking, collecting and placing in a created world. Each test works
+/// A player moving, breaking, collecting and placing in a created world. Each test works
 /// in the air above the terrain, so the generated blocks do not matter.
 /// </summary>
 public class PlayerTests

@@ -1,7 +1,7 @@
 namespace VoxelGame.Tests;
 
 /// <summary>
-/// Job 23: blocks that change by themselves on random ticks or when the block below goes. The
+/// Blocks that change by themselves on random ticks or when the block below goes. The
 /// scenes are built in the air above the terrain, so the generated blocks do not matter.
 /// </summary>
 public class SimulationTests
